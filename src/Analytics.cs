@@ -1,0 +1,59 @@
+using System;
+using Facebook.Unity;
+using UnityEngine;
+
+/// <summary>
+/// Unity calls Awake once per component instance, so the info screen, frame rate and Facebook init
+/// run once when this object loads.
+/// </summary>
+public class Analytics : MonoBehaviour
+{
+	private void Awake()
+	{
+		bool hasKey = PlayerPrefs.HasKey("haveRead");
+		if (hasKey)
+		{
+			// Zero means the player has not yet read the info screen; any other stored value skips
+			// it.
+			bool flag = PlayerPrefs.GetInt("haveRead") == 0;
+			if (flag)
+			{
+				MonoSingleton<Load>.instance.LoadAssets("ins", "CanvasINS", delegate(UnityEngine.Object obj)
+				{
+					(UnityEngine.Object.Instantiate(obj) as GameObject).AddComponent<ButtonFunc>();
+				});
+			}
+			bool flag2 = Application.platform == RuntimePlatform.IPhonePlayer;
+			if (flag2)
+			{
+				Application.targetFrameRate = 60;
+			}
+			// Runs whether or not the screen was shown.
+			FB.Init(new InitDelegate(this.FBInitCallback), null, null);
+		}
+		else
+		{
+			// Storing 0 on first run makes later launches take the branch above and keep showing
+			// the screen until the value changes.
+			PlayerPrefs.SetInt("haveRead", 0);
+			MonoSingleton<Load>.instance.LoadAssets("ins", "CanvasINS", delegate(UnityEngine.Object obj)
+			{
+				(UnityEngine.Object.Instantiate(obj) as GameObject).AddComponent<ButtonFunc>();
+			});
+			bool flag3 = Application.platform == RuntimePlatform.IPhonePlayer;
+			if (flag3)
+			{
+				Application.targetFrameRate = 60;
+			}
+			FB.Init(new InitDelegate(this.FBInitCallback), null, null);
+		}
+	}
+
+	private void FBInitCallback()
+	{
+	}
+
+	public void OnApplicationPause(bool paused)
+	{
+	}
+}
