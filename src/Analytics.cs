@@ -18,7 +18,7 @@ public class Analytics : MonoBehaviour
 			bool flag = PlayerPrefs.GetInt("haveRead") == 0;
 			if (flag)
 			{
-				MonoSingleton<Load>.instance.LoadAssets("ins", "CanvasINS", delegate(UnityEngine.Object obj)
+				Core.Utils.MonoSingleton<Load>.Instance.LoadAssets("ins", "CanvasINS", delegate(UnityEngine.Object obj)
 				{
 					(UnityEngine.Object.Instantiate(obj) as GameObject).AddComponent<ButtonFunc>();
 				});
@@ -36,7 +36,7 @@ public class Analytics : MonoBehaviour
 			// Storing 0 on first run makes later launches take the branch above and keep showing
 			// the screen until the value changes.
 			PlayerPrefs.SetInt("haveRead", 0);
-			MonoSingleton<Load>.instance.LoadAssets("ins", "CanvasINS", delegate(UnityEngine.Object obj)
+			Core.Utils.MonoSingleton<Load>.Instance.LoadAssets("ins", "CanvasINS", delegate(UnityEngine.Object obj)
 			{
 				(UnityEngine.Object.Instantiate(obj) as GameObject).AddComponent<ButtonFunc>();
 			});

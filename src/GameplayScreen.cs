@@ -718,7 +718,7 @@ public class GameplayScreen : XPBarScreen
     /// <summary>
     /// Resets all per-level state; a Restart reuses the same path on a freshly replaced screen.
     /// </summary>
-    public void Configure(int levelNumber, LooperServerObject.Level level, bool specialLevel)
+    public void Configure(int levelNumber, LooperServerObject.Level level, bool specialLevel = false)
     {
         m_pausedPlayingDuration = 0;
         m_startLevelPlayingTime = Date.GetEpochTimeMills();
@@ -732,6 +732,7 @@ public class GameplayScreen : XPBarScreen
         m_levelNumber = levelNumber;
         m_levelServer = level;
         m_isCurrentLevelSpecial = specialLevel;
+        MonoSingleton<LevelManager>.Instance.SetCurrentLevel(levelNumber);
         m_level.Init(m_levelServer);
         int spawnPoints = m_level.GetNumSpawnPoints();
 
@@ -770,7 +771,7 @@ public class GameplayScreen : XPBarScreen
 
     public void OnPausePressed()
     {
-        MonoSingleton<CallAndroidHelper>.instance.CallAndroid("100", null);
+        MonoSingleton<CallAndroidHelper>.Instance.CallAndroid("100", null);
 
         ShowPauseMenu();
 
@@ -821,7 +822,7 @@ public class GameplayScreen : XPBarScreen
 
     void NextAction()
     {
-        MonoSingleton<CallAndroidHelper>.instance.CallAndroid("100", null);
+        MonoSingleton<CallAndroidHelper>.Instance.CallAndroid("100", null);
         SetTimeScale(1f);
         MonoSingleton<AudioManager>.Instance.PlayOneShot(SFX_HOME, 2);
 
@@ -867,7 +868,7 @@ public class GameplayScreen : XPBarScreen
 
     public void Pause_OnHomePressed()
     {
-        MonoSingleton<CallAndroidHelper>.instance.CallAndroid("100", null);
+        MonoSingleton<CallAndroidHelper>.Instance.CallAndroid("100", null);
         // Leaving from pause counts as a failure and eases dynamic difficulty.
         SendGameOverEvent("failed", "pause", "home");
         LooperSaveManager.DecreaseDynamicDifficulty();
@@ -943,7 +944,7 @@ public class GameplayScreen : XPBarScreen
             return;
         }
 
-        MonoSingleton<CallAndroidHelper>.instance.CallAndroid("101", null);
+        MonoSingleton<CallAndroidHelper>.Instance.CallAndroid("101", null);
 
         m_XPBarGO.InterruptBar(OnCustomise, true);
     }

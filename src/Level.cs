@@ -8,7 +8,7 @@ using Core;
 using Core.Utils;
 using Core.UI;
 using Core.Audio;
-using Kanga.Market;
+using Evrario.Market;
 
 public class Level : MonoBehaviour
 {

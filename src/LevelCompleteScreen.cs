@@ -3,7 +3,7 @@ using Core;
 using Core.Utils;
 using Core.UI;
 using LooperServerObject;
-using Kanga.Market;
+using Evrario.Market;
 
 //Doesn't derive UIScreen due to loading issues with that class at the time
 public class LevelCompleteScreen : MonoBehaviour

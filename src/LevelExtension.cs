@@ -4,7 +4,7 @@ using LooperServerObject;
 
 public static class LevelExtension
 {
-	public static bool IsSpecialLevel(this List<Level> levelList, Level level, int levelsPerWorld)
+	public static bool IsSpecialLevel(this List<LooperServerObject.Level> levelList, LooperServerObject.Level level, int levelsPerWorld)
 	{
 		int index = levelList.IndexOf(level);
 		if (index == 0) return false;
@@ -13,7 +13,7 @@ public static class LevelExtension
 		return false;
 	} 
 	
-	public static bool IsSpecialLevel(this List<Level> levelList, int index, int levelsPerWorld)
+	public static bool IsSpecialLevel(this List<LooperServerObject.Level> levelList, int index, int levelsPerWorld)
 	{
 		if (index == 0) return false;
 		if ((index+1) % levelsPerWorld == 0)

@@ -37,7 +37,7 @@ public class LevelSelectCellBase : Core.Utils.RequestBaseBehaviour
         m_level = levelNumber;
         m_worldIndex = worldIndex;
         m_levelNumber.text = m_level.ToString();
-        m_levelNumber.text = "<size=700>" + m_level + 1 + "</size>" + "\n<color=yellow>看视频可提前解锁</color>";
+        m_levelNumber.text = "<size=700>" + (m_level + 1) + "</size>" + "\n<color=yellow>看视频可提前解锁</color>";
         m_levelState = Core.Utils.MonoSingleton<LevelManager>.Instance.GetLevelState(levelNumber);
         // The unlock-all flag raises every non-completed level to UNLOCKED, so completed cells
         // still show as complete.

@@ -170,7 +170,7 @@ public class LevelSelectNormalCell : LevelSelectCellBase
         {
            
             //调用安卓端点击事件
-            MonoSingleton<CallAndroidHelper>.instance.CallAndroid("100");
+            MonoSingleton<CallAndroidHelper>.Instance.CallAndroid("100");
 
 
             Core.Audio.AudioManager.Instance.PlayOneShot(AudioClips.MENU_SELECT, 2, 1f);
@@ -187,7 +187,7 @@ public class LevelSelectNormalCell : LevelSelectCellBase
 
 
             //调用安卓端的广告观看
-            MonoSingleton<CallAndroidHelper>.instance.CallAndroid("200", (msg) =>
+            MonoSingleton<CallAndroidHelper>.Instance.CallAndroid("200", (msg) =>
             {
                 //安卓端广告回调函数，用来解锁
                 m_levelState = BucketProgress.LevelState.UNLOCKED;

@@ -75,12 +75,12 @@ using UnityEngine.UI;
             base.Start();
 
             m_XPBarGO.ShowToolTip();
-            m_tableView.ReloadData();
 
             // World count assumes 10 levels per world: 47 levels gives 4 worlds and 20 rows, and
             // the last 7 levels get no rows.
             int nWorlds = Mathf.FloorToInt(Core.Utils.MonoSingleton<LevelManager>.Instance.GetNumLevels() / 10f);
             m_nRows = nWorlds * ROWS_PER_WORLD;
+            m_tableView.ReloadData();
 
             Core.Utils.MonoSingleton<MenuObserver>.Instance.SetCurrentScreen(GetScreenID());
 
@@ -137,7 +137,7 @@ using UnityEngine.UI;
                 m_noAdsButton.SetActive(false);
             }
             // Either the store's own record or the Android helper's flag hides the no-ads button.
-            if(MonoSingleton<CallAndroidHelper>.instance.RemoveAd)
+            if(MonoSingleton<CallAndroidHelper>.Instance.RemoveAd)
             {
                 m_noAdsButton.SetActive(false);
             }
@@ -311,7 +311,7 @@ using UnityEngine.UI;
         {
             Core.Utils.MonoSingleton<Core.Audio.AudioManager>.Instance.PlayOneShot (AudioClips.MENU_SELECT, 2) ;
             // Notifies the Android side before the store purchase starts.
-            MonoSingleton<CallAndroidHelper>.instance.CallAndroid("50");
+            MonoSingleton<CallAndroidHelper>.Instance.CallAndroid("50");
             Core.Utils.MonoSingleton<Evrario.Market.ProductManager>.Instance.BuyNoAds(NoAdsFinished);
         }
 
@@ -360,7 +360,7 @@ using UnityEngine.UI;
             // Back is ignored while the customise button's FTUE is playing.
             if (!m_customiseButton.FTUEIsPlaying())
             {
-                MonoSingleton<CallAndroidHelper>.instance.CallAndroid("100");
+                MonoSingleton<CallAndroidHelper>.Instance.CallAndroid("100");
                 Core.Utils.MonoSingleton<Core.Audio.AudioManager>.Instance.PlayOneShot (AudioClips.MENU_BACK, 2) ;
                 LooperScreenManager.ReplaceScreen(LooperScreenManager.Screen.START_SCREEN);
             }

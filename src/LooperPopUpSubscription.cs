@@ -4,12 +4,12 @@ using UnityEngine;
 using Core;
 using UI;
 using Core.Analytics;
-using Kanga.Market;
+using Evrario.Market;
 using UnityEngine.UI;
 using Core.Localisation;
 using Core.Utils;
 using Core.Audio;
-using KangaObjects;
+using EvrarioObjects;
 
 /// <summary>
 /// Subscription offer shown after wins; also owns the static logic that decides when it is shown
@@ -142,9 +142,9 @@ public class LooperPopUpSubscription : PopUpSubscription
     /// Only SUCCESS closes the popup; any other result leaves it open so the user can retry or
     /// close.
     /// </summary>
-    void OnPurchasedSubscription(Product product, Kanga.Market.ProductManager.PurchaseResult result)
+    void OnPurchasedSubscription(Product product, Evrario.Market.ProductManager.PurchaseResult result)
     {
-        if (result == Kanga.Market.ProductManager.PurchaseResult.SUCCESS)
+        if (result == Evrario.Market.ProductManager.PurchaseResult.SUCCESS)
         {
             OnClosePressed();
 

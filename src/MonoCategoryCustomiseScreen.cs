@@ -10,8 +10,8 @@ using System;
 using Tacticsoft;
 using UnityEngine.UI;
 using Core.Notifications;
-using KangaObjects;
-using Kanga.Market;
+using EvrarioObjects;
+using Evrario.Market;
 using Core.Events;
 using System.Collections;
 
@@ -197,7 +197,7 @@ public class MonoCategoryCustomiseScreen : XPBarScreen, ITableViewDataSource
     public void OnBackButtonPressed()
     {
         // Runs before popping the screen; the "100" argument is passed through without change.
-        MonoSingleton<CallAndroidHelper>.instance.CallAndroid("100", null);
+        MonoSingleton<CallAndroidHelper>.Instance.CallAndroid("100", null);
         MonoSingleton<AudioManager>.Instance.PlayOneShot(AudioClips.MENU_BACK);
 
         if (m_hasUserChangedItems)

@@ -5,7 +5,7 @@ using Core.Audio;
 using Core.Analytics;
 using Core.Utils;
 using UI;
-using Kanga.Market;
+using Evrario.Market;
 
 /// <summary>
 /// Show-solution reward. Subscribers get it with no ad, and the video icon is hidden for them.

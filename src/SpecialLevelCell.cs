@@ -48,7 +48,7 @@ public class SpecialLevelCell : LevelSelectCellBase
     public override void Configure(int worldIndex, int levelNumber, bool hasUnlockedAllLevles)
     {
 
-        m_levelNumber.text = "<size=700>" + worldIndex + 1 + "</size>" + "\n<color=yellow>看视频可提前解锁</color>";
+        m_levelNumber.text = "<size=700>" + (worldIndex + 1) + "</size>" + "\n<color=yellow>看视频可提前解锁</color>";
 
         // Base Configure also writes m_levelNumber.text and then calls SetState, so the text seen
         // after this call is whatever base and the hooks last wrote.
@@ -65,7 +65,7 @@ public class SpecialLevelCell : LevelSelectCellBase
 
         
 
-        Level level = Core.Utils.MonoSingleton<LevelManager>.Instance.GetLevel(levelNumber);
+        LooperServerObject.Level level = Core.Utils.MonoSingleton<LevelManager>.Instance.GetLevel(levelNumber);
         if (level == null) return;
         // As in the normal cell, a missing level or bezier info leaves the thumbnail unchanged.
         LevelBezierInfo levelBezierInfo = Core.Utils.MonoSingleton<LevelManager>.Instance.GetLevelBezierInfo(level.levelResourceID);
@@ -321,10 +321,15 @@ public class SpecialLevelCell : LevelSelectCellBase
         {
             PlayLevel();
         }
+        else if (m_levelState == BucketProgress.LevelState.AVAILABLE_LOCKED)
+        {
+            m_specialLevelPopUp = PopupBase.ShowPopup<SpecialLevelPopUp>(SpecialLevelPopUp.PREFAB_NAME, UnlockSpecialLevel);
+            m_specialLevelPopUp.Init(m_worldIndex, m_level);
+        }
         else
         {
             //调用安卓端的广告观看
-            MonoSingleton<CallAndroidHelper>.instance.CallAndroid("200", (msg) =>
+            MonoSingleton<CallAndroidHelper>.Instance.CallAndroid("200", (msg) =>
             {
                 //安卓端广告回调函数，用来解锁
                 m_levelState = BucketProgress.LevelState.UNLOCKED;

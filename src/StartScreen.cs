@@ -70,8 +70,8 @@ public class StartScreen : UI.Screen
 			Destroy (del2);
 		}
 
-		if (!CallAndroidHelper.instance._Canvans) {
-			CallAndroidHelper.instance.LoadCanVans ();
+		if (!CallAndroidHelper.Instance._Canvans) {
+			CallAndroidHelper.Instance.LoadCanVans ();
 		}
 
 		UIEvents.SubscriptionClosed += HandleSubscriptionClosed;
@@ -79,14 +79,14 @@ public class StartScreen : UI.Screen
 		m_allLevelsButton.SetActive (false);
 		m_allLevelsButtonVIP.SetActive (false);
 
-		CallAndroidHelper.instance.AddProuct (new CallAndroidHelper.Product (){ ID = "300",action =()=> {
-			CallAndroidHelper.instance.RemoveAd = true;
+		CallAndroidHelper.Instance.AddProuct (new CallAndroidHelper.Product (){ ID = "300",action =()=> {
+			CallAndroidHelper.Instance.RemoveAd = true;
 		}});
 
 		Destroy (transform.Find ("ButtonGroup/ButtonVIP").gameObject);
 
 		CallAndroidHelper.GetProductEve+= OnPurchess;
-		CallAndroidHelper.instance.CallAndroid ("99");
+		CallAndroidHelper.Instance.CallAndroid ("99");
 
 	}
 
@@ -152,14 +152,14 @@ public class StartScreen : UI.Screen
 
     public void OnPlayPressed()
     {
-		CallAndroidHelper.instance.CallAndroid ("101");
+		CallAndroidHelper.Instance.CallAndroid ("101");
         Core.Utils.MonoSingleton<AudioManager>.Instance.PlayOneShot(SFX_PRESSED_START, AudioManager.AUDIO_GROUPS.MENU_AUDIO, 1);
         LooperScreenManager.ReplaceScreen(LooperScreenManager.Screen.LEVEL_SELECT_SCREEN, false);
     }
 
     public void OnCustomisePressed()
     {
-		CallAndroidHelper.instance.CallAndroid ("101");
+		CallAndroidHelper.Instance.CallAndroid ("101");
         Core.Analytics.Dispatcher.SendEvent("cosmetics_pressed");
         Core.Utils.MonoSingleton<AudioManager>.Instance.PlayOneShot(AudioClips.MENU_SELECT, AudioManager.AUDIO_GROUPS.MENU_AUDIO, 1);
         LooperScreenManager.PushScreen(LooperScreenManager.Screen.CUSTOMIZATION_SCREEN, false);
@@ -200,7 +200,7 @@ public class StartScreen : UI.Screen
 
     public void OnSettingsPressed()
     {
-		CallAndroidHelper.instance.CallAndroid ("100");
+		CallAndroidHelper.Instance.CallAndroid ("100");
         PopupBase.ShowPopup<SettingsPopUp>("Prefabs/Popups/PopUpSettings", OnSettingsClosed);
     }
 
@@ -221,7 +221,7 @@ public class StartScreen : UI.Screen
     public void OnRemoveAdsPressed()
     {
         Core.Utils.MonoSingleton<AudioManager>.Instance.PlayOneShot(AudioClips.MENU_SELECT, AudioManager.AUDIO_GROUPS.MENU_AUDIO, 1);
-		CallAndroidHelper.instance.CallAndroid ("50");
+		CallAndroidHelper.Instance.CallAndroid ("50");
         Core.Utils.MonoSingleton<ProductManager>.Instance.BuyNoAds(NoAdsFinished);
     }
 

@@ -84,7 +84,7 @@ public class SpecialLevelPopUp : PopupBase
     /// </summary>
     public void OnUnlockLevelPressed()
     {
-				MonoSingleton<CallAndroidHelper>.instance.CallAndroid("200",(string msg)=>
+				MonoSingleton<CallAndroidHelper>.Instance.CallAndroid("200",(string msg)=>
         {
             UnlockSpecialLevel();
             Close();

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class BaseBehaviour : MonoBehaviour
+{
+    protected virtual void Awake()
+    {
+    }
+
+    protected virtual void Start()
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace LooperSystems
+{
+    // The game's systems, as named to the debugger.
+    public class Systems
+    {
+    }
+}

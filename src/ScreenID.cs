@@ -1,0 +1,9 @@
+public enum ScreenID
+{
+    NONE,
+    SPLASH_SCREEN,
+    START_SCREEN,
+    GAMEPLAY_SCREEN,
+    LEVEL_SELECT_SCREEN,
+    CUSTOMIZATION_SCREEN
+}

@@ -1,0 +1,62 @@
+// Stand-in for the Unity engine: the uGUI components (values only, nothing drawn).
+namespace UnityEngine
+{
+    public enum TextAnchor
+    {
+        UpperLeft,
+        UpperCenter,
+        UpperRight,
+        MiddleLeft,
+        MiddleCenter,
+        MiddleRight,
+        LowerLeft,
+        LowerCenter,
+        LowerRight,
+    }
+}
+
+namespace UnityEngine.UI
+{
+    public class Graphic : MonoBehaviour
+    {
+        public Color color = Color.white;
+    }
+
+    public class Text : Graphic
+    {
+        public string text = "";
+        public TextAnchor alignment = TextAnchor.UpperLeft;
+        public float lineSpacing = 1f;
+        public int fontSize = 14;
+    }
+
+    public class Image : Graphic
+    {
+        public Sprite sprite;
+        public float fillAmount = 1f;
+    }
+
+    public class RawImage : Graphic
+    {
+        public Texture texture;
+        public Texture mainTexture => texture;
+    }
+
+    public class Button : MonoBehaviour
+    {
+    }
+
+    public class InputField : MonoBehaviour
+    {
+        public string text = "";
+    }
+
+    public class CanvasScaler : MonoBehaviour
+    {
+        public Vector2 referenceResolution = new Vector2(800f, 600f);
+    }
+
+    public class VerticalLayoutGroup : MonoBehaviour
+    {
+    }
+}
