@@ -1,6 +1,7 @@
 using System;
 using Core.Ads;
 using Core.Utils;
+using Evrario.Market;
 
 // The game's rules for interstitial ads.
 public class GameSettingsUtils : MonoSingleton<GameSettingsUtils>
@@ -10,9 +11,9 @@ public class GameSettingsUtils : MonoSingleton<GameSettingsUtils>
         MonoSingleton<AdsManager>.Instance.ShowInterstitial(location, onClosed);
     }
 
-    // No interstitials until the tutorial is completed.
+    // No interstitials until the tutorial is completed, nor once no-ads is owned.
     public bool CanShowInterstitialAtLocation(string location)
     {
-        return SaveDataManager.GetBool("tutorial_completed", false);
+        return SaveDataManager.GetBool("tutorial_completed", false) && !MonoSingleton<ProductManager>.Instance.HasPurchasedNoAds();
     }
 }

@@ -140,7 +140,7 @@ public class LevelSelectNormalCell : LevelSelectCellBase
     {
         base.SetUnlocked();
 
-        m_levelNumber.text = m_level.ToString();
+        m_levelNumber.text = (m_level + 1).ToString();
         if (m_anim != null && gameObject.activeInHierarchy)
         {
             m_anim.PlayAnimation(ANIM_UNLOCKED);
@@ -151,7 +151,7 @@ public class LevelSelectNormalCell : LevelSelectCellBase
     {
         base.SetComplete();
         
-        m_levelNumber.text = m_level.ToString();
+        m_levelNumber.text = (m_level + 1).ToString();
         if (m_anim != null && gameObject.activeInHierarchy)
         {
             m_anim.PlayAnimation(ANIM_COMPLETE);

@@ -177,6 +177,11 @@ public static class ScenePlaceholders
         Set(screen, "m_fillMaskHomeImage", Child(ButtonChild(complete, "Buttons/ButtonHome", "Win_OnHomePressed"), "FillMask", typeof(Image)).GetComponent<Image>());
         ButtonChild(complete, "Buttons/ButtonRestart", "Win_OnRestartPressed");
         Set(complete.GetComponent<LevelCompleteScreen>(), "m_customiseButton", ButtonChild(complete, "ButtonCustomise", "OnCustomisePressed"));
+        // The VIP button (no handler in the scripts) is hidden until LevelCompleteScreen shows it.
+        GameObject vip = ButtonChild(complete, "ButtonVIP", null);
+        Label(vip, "Text", "VIP");
+        vip.SetActive(false);
+        Set(complete.GetComponent<LevelCompleteScreen>(), "m_VIPButton", vip);
         Set(screen, "m_doubleXPButton", ButtonChild(complete, "ButtonDoubleXP", "OnPressed DoubleXPButton").AddComponent<DoubleXPButton>());
         Set(screen, "m_crossPromoAmbientContainerGameOverWin", Child(complete, "CrossPromo").transform);
 

@@ -57,9 +57,12 @@ namespace Tacticsoft
             }
             if (m_visible != null)
             {
-                foreach (TableViewCell cell in m_visible.Values)
+                // Last row first, so the rows shown again get back their own cells.
+                List<int> shown = new List<int>(m_visible.Keys);
+                shown.Sort();
+                for (int i = shown.Count - 1; i >= 0; i--)
                 {
-                    Recycle(cell);
+                    Recycle(m_visible[shown[i]]);
                 }
                 m_visible.Clear();
             }

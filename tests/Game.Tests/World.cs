@@ -49,7 +49,15 @@ namespace Game.Tests
                         field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
                     }
                 }
-                type.TypeInitializer?.Invoke(null, null);
+                // Reflection's Invoke does not run a type initializer again; a call from emitted code does.
+                if (type.TypeInitializer != null)
+                {
+                    System.Reflection.Emit.DynamicMethod init = new System.Reflection.Emit.DynamicMethod("init", null, Type.EmptyTypes, type.Module, true);
+                    System.Reflection.Emit.ILGenerator il = init.GetILGenerator();
+                    il.Emit(System.Reflection.Emit.OpCodes.Call, type.TypeInitializer);
+                    il.Emit(System.Reflection.Emit.OpCodes.Ret);
+                    init.Invoke(null, null);
+                }
             }
         }
 
