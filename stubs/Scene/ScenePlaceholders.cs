@@ -152,7 +152,7 @@ public static class ScenePlaceholders
         }
         Set(screen, "m_ballSpawns", balls);
 
-        GameObject pack = Child(screen, "HelpersA/HelperButtons");
+        GameObject pack = Child(pill, "HelpersA/HelperButtons");
         Set(screen, "m_helperButtonsContainerA", pack.transform.parent);
         Set(screen, "m_helperButtonsPack", pack.transform);
         Label(Child(pack, "HelpingHand", typeof(HelpingHandWidget)), "Text", "[OnPressed HelpingHandWidget]");

@@ -286,7 +286,7 @@ namespace Game.Tests
             }
             string log = Log(() => Open(level));
             GameplayScreen screen = Find<GameplayScreen>();
-            Assert.Equal(new[] { hand, slow, solution }, new[] { "HelpingHand", "SlowDown", "Solution" }.Select(w => Shown(screen, "HelpersA/HelperButtons/" + w)));
+            Assert.Equal(new[] { hand, slow, solution }, new[] { "HelpingHand", "SlowDown", "Solution" }.Select(w => Shown(screen, "BallPill/HelpersA/HelperButtons/" + w)));
             Assert.Equal(solution, log.Contains("see_solution_offered"));
             Assert.Equal(skip, Shown(Lose(screen), "ButtonSkip"));
         }
