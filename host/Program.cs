@@ -189,7 +189,7 @@ public static class Program
         {
             foreach (Text t in top.GetComponentsInChildren<Text>())
             {
-                if (t.gameObject.activeInHierarchy && !string.IsNullOrEmpty(t.text))
+                if (!string.IsNullOrEmpty(t.text))
                 {
                     Console.WriteLine("  " + Clean(t.text));
                 }

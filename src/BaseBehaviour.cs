@@ -2,10 +2,6 @@ using UnityEngine;
 
 public class BaseBehaviour : MonoBehaviour
 {
-    protected virtual void Awake()
-    {
-    }
-
     protected virtual void Start()
     {
     }

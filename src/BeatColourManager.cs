@@ -21,17 +21,9 @@ public class BeatColourManager : MonoSingleton<BeatColourManager>
         if (m_colours == null)
         {
             m_colours = new List<BeatColourData>();
-            for (int i = 0; i < s_bodyColours.Length; i++)
+            foreach (Color body in s_bodyColours)
             {
-                Color body = s_bodyColours[i];
-                m_colours.Add(new BeatColourData
-                {
-                    name = "colour_" + i,
-                    m_bodyColour = body,
-                    m_outerGlow = new Color(body.r, body.g, body.b, 0.5f),
-                    m_innerGlow = Color.white,
-                    m_particleGradient = new Gradient()
-                });
+                m_colours.Add(new BeatColourData { m_bodyColour = body });
             }
         }
         return m_colours[Mathf.Abs(index) % m_colours.Count];

@@ -15,7 +15,7 @@ public class WebImage
 
     private bool m_cancelled;
 
-    public WebImage(string url, Action<ServerImage> onSuccess, Action<string> onFail, Action<float> onProgress, string key)
+    public WebImage(string url, Action<ServerImage> onSuccess, Action<string> onFail, string key)
     {
         key = key ?? url;
         CancelRequest(key);
@@ -26,12 +26,8 @@ public class WebImage
             {
                 return;
             }
-            if (onProgress != null)
-            {
-                onProgress(1f);
-            }
-            Texture2D texture = ReadPng(bytes);
-            if (texture == null)
+            Texture2D texture = new Texture2D(0, 0);
+            if (!texture.LoadImage(bytes))
             {
                 onFail?.Invoke("not a PNG image");
             }
@@ -78,17 +74,5 @@ public class WebImage
         }
         s_pending.Remove(key);
         return true;
-    }
-
-    // A texture sized from the PNG header (width and height at bytes 16 and 20, big-endian).
-    private static Texture2D ReadPng(byte[] bytes)
-    {
-        if (bytes == null || bytes.Length < 24 || bytes[1] != 'P' || bytes[2] != 'N' || bytes[3] != 'G')
-        {
-            return null;
-        }
-        int width = (bytes[16] << 24) | (bytes[17] << 16) | (bytes[18] << 8) | bytes[19];
-        int height = (bytes[20] << 24) | (bytes[21] << 16) | (bytes[22] << 8) | bytes[23];
-        return new Texture2D(width, height);
     }
 }

@@ -7,18 +7,16 @@ namespace BansheeGz.BGSpline.Curve
 {
     public class BGCurvePoint
     {
-        public enum ControlTypeEnum { Absent, BezierSymmetrical, BezierIndependant }
+        public enum ControlTypeEnum { BezierIndependant }
 
         public Vector3 position;
         public Vector3 control1;
         public Vector3 control2;
-        public ControlTypeEnum controlType;
 
         // Controls are absolute positions in the curve's local space.
         public BGCurvePoint(BGCurve curve, Vector3 position, ControlTypeEnum type, Vector3 control1, Vector3 control2)
         {
             this.position = position;
-            this.controlType = type;
             this.control1 = control1;
             this.control2 = control2;
         }

@@ -11,8 +11,7 @@ namespace Evrario.Market
         public enum PurchaseResult
         {
             SUCCESS,
-            FAILED,
-            CANCELLED
+            FAILED
         }
 
         public const string CATEGORY_NO_ADS = "no_ads";
@@ -51,7 +50,7 @@ namespace Evrario.Market
 
         public List<Product> GetAllShopProducts(string category, bool unownedOnly)
         {
-            return m_products.FindAll(p => p.category == category && !(unownedOnly && HasPurchasedProduct(p.clientID)));
+            return m_products.FindAll(p => p.category == category);
         }
 
         public string GetSubscriptionProductID()

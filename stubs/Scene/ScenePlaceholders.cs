@@ -455,10 +455,6 @@ public static class ScenePlaceholders
 
     private static object Make(GameObject owner, Type type, string name, int depth)
     {
-        if (type == typeof(string))
-        {
-            return "";
-        }
         if (type.IsArray)
         {
             return Array.CreateInstance(type.GetElementType(), 0);
@@ -471,14 +467,6 @@ public static class ScenePlaceholders
         {
             return Child(owner, name).transform;
         }
-        if (type == typeof(Sprite))
-        {
-            return s_sprite;
-        }
-        if (type == typeof(Texture2D) || type == typeof(Texture))
-        {
-            return new Texture2D(4, 4);
-        }
         if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && depth < 3 && !typeof(UI.Screen).IsAssignableFrom(type) && !typeof(Core.Utils.PopupBase).IsAssignableFrom(type))
         {
             Component c = Child(owner, name, type).GetComponent(type);
@@ -487,11 +475,6 @@ public static class ScenePlaceholders
                 Fill(mb, depth + 1);
             }
             return c;
-        }
-        bool plain = type.IsClass && !type.IsAbstract && !typeof(UnityEngine.Object).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null;
-        if (plain && (type.IsGenericType ? type.GetGenericTypeDefinition() == typeof(List<>) : type.IsDefined(typeof(SerializableAttribute), false)))
-        {
-            return Activator.CreateInstance(type);
         }
         return null;
     }

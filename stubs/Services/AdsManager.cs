@@ -6,7 +6,7 @@ namespace Core.Ads
 {
     public class AdsManager : MonoSingleton<AdsManager>
     {
-        public enum VideoResult { Finished, Skipped, Failed }
+        public enum VideoResult { Finished }
 
         public delegate bool CanShowIntersitialAtLocation(string location);
 

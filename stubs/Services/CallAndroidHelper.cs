@@ -1,6 +1,5 @@
 // Stand-in for the Android bridge: "200" is a rewarded video, "50"/"300" purchases (never paid), other codes pings.
 using System;
-using System.Collections.Generic;
 using Core.Utils;
 
 public class CallAndroidHelper : MonoSingleton<CallAndroidHelper>
@@ -16,16 +15,9 @@ public class CallAndroidHelper : MonoSingleton<CallAndroidHelper>
     public bool RemoveAd;
     public bool _Canvans;
 
-    private Dictionary<string, Product> m_products;
-
     // A paid purchase would run the product's action and raise GetProductEve; none is paid here.
     public void AddProuct(Product product)
     {
-        if (m_products == null)
-        {
-            m_products = new Dictionary<string, Product>();
-        }
-        m_products[product.ID] = product;
     }
 
     public void LoadCanVans()

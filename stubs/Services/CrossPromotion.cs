@@ -18,13 +18,8 @@ namespace CrossPromotion
 {
     public class VisualDependency
     {
-        public bool active;
-        public GameObject target;
-
         public VisualDependency(bool active, GameObject target)
         {
-            this.active = active;
-            this.target = target;
         }
     }
 }
@@ -41,15 +36,8 @@ public static class CrossPromotionLocations
 
 public class CrossPromotionAmbient : MonoBehaviour
 {
-    private string m_location;
-    private string m_locationName;
-    private List<CrossPromotion.VisualDependency> m_dependencies;
-
     public void Init(string location, string locationName, List<CrossPromotion.VisualDependency> dependencies = null)
     {
-        m_location = location;
-        m_locationName = locationName;
-        m_dependencies = dependencies;
     }
 }
 

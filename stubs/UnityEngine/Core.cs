@@ -36,9 +36,7 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Clone(original, parent, worldPositionStays);
 
         public static void Destroy(Object obj) { if (obj != null) PlayerLoop.s_destroyQueue.Add(obj); }
-        public static void DontDestroyOnLoad(Object target) { }
 
-        public static T FindObjectOfType<T>() where T : Object { Object[] all = FindObjectsOfType(typeof(T)); return all.Length > 0 ? (T)all[0] : null; }
         public static T[] FindObjectsOfType<T>() where T : Object => Array.ConvertAll(FindObjectsOfType(typeof(T)), o => (T)o);
 
         public static Object[] FindObjectsOfType(Type type)
@@ -65,7 +63,6 @@ namespace UnityEngine
                 if (kv.Key is Component c && !(c is Transform)) CopyFields(c, kv.Value, map);
             Transform t = copy.transform;
             t.m_localPosition = src.transform.position;
-            if (parent == null) parent = null;
             if (parent != null)
             {
                 Vector3 scale = src.transform.lossyScale;
@@ -139,7 +136,6 @@ namespace UnityEngine
         // Stand-in extra: marks a prefab root; the whole tree then gets no messages and is not found.
         public bool isPrefabAsset;
 
-        public GameObject() : this("New Game Object") { }
 
         public GameObject(string name)
         {
@@ -229,7 +225,6 @@ namespace UnityEngine
         public GameObject gameObject => m_gameObject;
         public Transform transform => m_gameObject.m_transform;
         public override string name { get => m_gameObject.m_name; set => m_gameObject.m_name = value; }
-        public Component GetComponent(Type type) => m_gameObject.GetComponent(type);
         public T GetComponent<T>() => m_gameObject.GetComponent<T>();
         public T[] GetComponents<T>() => m_gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => m_gameObject.GetComponentInChildren<T>(includeInactive);
@@ -259,7 +254,7 @@ namespace UnityEngine
         internal bool m_started;
 
         public Coroutine StartCoroutine(IEnumerator routine) => PlayerLoop.StartCoroutine(this, routine);
-        public void StopAllCoroutines() => PlayerLoop.StopCoroutines(this, null);
+        public void StopAllCoroutines() => PlayerLoop.StopCoroutines(this);
 
         internal void Wake()
         {
@@ -316,11 +311,9 @@ namespace UnityEngine
 
         public Vector3 localPosition { get => m_localPosition; set => m_localPosition = value; }
         public Vector3 localScale { get => m_localScale; set => m_localScale = value; }
-        public Quaternion localRotation { get => m_localRotation; set => m_localRotation = value; }
         public Vector3 lossyScale => m_parent == null ? m_localScale : Vector3.Scale(m_parent.lossyScale, m_localScale);
-        public Transform parent { get => m_parent; set => SetParent(value); }
+        public Transform parent => m_parent;
         public Transform root => m_parent == null ? this : m_parent.root;
-        public int childCount => m_children.Count;
 
         public Vector3 position
         {
@@ -355,7 +348,6 @@ namespace UnityEngine
             return t;
         }
 
-        public void SetParent(Transform p) => SetParent(p, true);
 
         public void SetParent(Transform p, bool worldPositionStays)
         {

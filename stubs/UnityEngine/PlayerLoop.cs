@@ -34,7 +34,6 @@ namespace UnityEngine
             m_routine = routine;
         }
 
-        internal bool Owns(MonoBehaviour mb, IEnumerator routine) => ReferenceEquals(m_owner, mb) && (routine == null || ReferenceEquals(routine, m_routine));
         internal bool AtEndOfFrame => !m_done && m_wait == Wait.EndOfFrame;
 
         internal bool Ready()
@@ -191,7 +190,7 @@ namespace UnityEngine
             foreach (Component c in go.m_components.ToArray())
             {
                 if (!(c is MonoBehaviour mb) || mb.m_destroyed) continue;
-                StopCoroutines(mb, null);
+                StopCoroutines(mb);
                 if (mb.m_live) mb.GoDead();
             }
             foreach (Transform t in go.m_transform.m_children.ToArray())
@@ -212,9 +211,9 @@ namespace UnityEngine
             return c;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner, IEnumerator routine)
+        internal static void StopCoroutines(MonoBehaviour owner)
         {
-            foreach (Coroutine c in s_coroutines.ToArray()) if (c.Owns(owner, routine)) c.Stop();
+            foreach (Coroutine c in s_coroutines.ToArray()) if (ReferenceEquals(c.m_owner, owner)) c.Stop();
         }
 
         internal static void DestroyNow(Object obj)
@@ -231,7 +230,7 @@ namespace UnityEngine
             {
                 if (c is MonoBehaviour mb)
                 {
-                    StopCoroutines(mb, null);
+                    StopCoroutines(mb);
                     if (mb.m_live) mb.GoDead();
                     if (mb.m_awoken) Send(mb, "OnDestroy");
                 }
@@ -258,7 +257,7 @@ namespace UnityEngine
             Object.s_all.Remove(go);
             foreach (Component c in go.m_components)
             {
-                if (c is MonoBehaviour mb) StopCoroutines(mb, null);
+                if (c is MonoBehaviour mb) StopCoroutines(mb);
                 c.m_destroyed = true;
                 Object.s_all.Remove(c);
             }

@@ -75,21 +75,8 @@ namespace UnityEngine
         public bool loop;
         public float volume = 1f;
         public Audio.AudioMixerGroup outputAudioMixerGroup;
-        private bool m_playing;
-        private double m_startedAt;
 
-        // Plays in unscaled time; a clip that does not loop ends after its length.
-        public bool isPlaying => m_playing && (loop || clip == null || Time.s_unscaledTime - m_startedAt < clip.length);
-
-        public void Play()
-        {
-            m_playing = true;
-            m_startedAt = Time.s_unscaledTime;
-        }
-
-        public void Stop() => m_playing = false;
-        public void PlayOneShot(AudioClip clip) { }
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
+        public void Play() { }
     }
 
     public struct AnimatorStateInfo
@@ -128,7 +115,6 @@ namespace UnityEngine
     {
         public Keyframe[] keys;
 
-        public AnimationCurve() : this(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f)) { }
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
         public static AnimationCurve Linear(float t0, float v0, float t1, float v1)
@@ -137,7 +123,6 @@ namespace UnityEngine
             return new AnimationCurve(new Keyframe(t0, v0, slope, slope), new Keyframe(t1, v1, slope, slope));
         }
 
-        public static AnimationCurve EaseInOut(float t0, float v0, float t1, float v1) => new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1));
 
         // Hermite segments between keys, clamped at both ends.
         public float Evaluate(float t)

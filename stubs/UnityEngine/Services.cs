@@ -11,27 +11,23 @@ namespace UnityEngine
     public static class Time
     {
         internal static double s_time;
-        internal static double s_unscaledTime;
 
         public static float time => (float)s_time;
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
 
         internal static void Advance(float dt)
         {
             frameCount++;
-            unscaledDeltaTime = dt;
             deltaTime = dt * timeScale;
             s_time += deltaTime;
-            s_unscaledTime += dt;
         }
 
         internal static void Reset()
         {
-            s_time = s_unscaledTime = 0;
-            deltaTime = unscaledDeltaTime = 0f;
+            s_time = 0;
+            deltaTime = 0f;
             timeScale = 1f;
             frameCount = 0;
         }
@@ -45,7 +41,6 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public bool orthographic = true;
         public float orthographicSize = 9.6f;
 
         public static Camera main => Array.Find(FindObjectsOfType<Camera>(), c => c.m_enabled);
@@ -60,7 +55,6 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0,
         Escape = 27,
         Mouse0 = 323,
     }
@@ -97,8 +91,6 @@ namespace UnityEngine
         internal sealed class Store
         {
             public Dictionary<string, int> ints = new Dictionary<string, int>();
-            public Dictionary<string, float> floats = new Dictionary<string, float>();
-            public Dictionary<string, string> strings = new Dictionary<string, string>();
         }
 
         private static Store s_store;
@@ -116,27 +108,14 @@ namespace UnityEngine
         }
 
         public static int GetInt(string key, int defaultValue = 0) => Data.ints.TryGetValue(key, out int v) ? v : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) => Data.floats.TryGetValue(key, out float v) ? v : defaultValue;
-        public static string GetString(string key, string defaultValue = "") => Data.strings.TryGetValue(key, out string v) ? v : defaultValue;
-        public static void SetInt(string key, int value) { Remove(key); Data.ints[key] = value; Save(); }
-        public static void SetFloat(string key, float value) { Remove(key); Data.floats[key] = value; Save(); }
-        public static void SetString(string key, string value) { Remove(key); Data.strings[key] = value; Save(); }
-        public static bool HasKey(string key) => Data.ints.ContainsKey(key) || Data.floats.ContainsKey(key) || Data.strings.ContainsKey(key);
-        public static void DeleteKey(string key) { Remove(key); Save(); }
+        public static void SetInt(string key, int value) { Data.ints[key] = value; Save(); }
+        public static bool HasKey(string key) => Data.ints.ContainsKey(key);
         public static void Save() => File.WriteAllText(FilePath, JsonSerializer.Serialize(Data, JsonUtility.s_options));
         internal static void Reset() => s_store = null;
-
-        private static void Remove(string key)
-        {
-            Data.ints.Remove(key);
-            Data.floats.Remove(key);
-            Data.strings.Remove(key);
-        }
     }
 
     public class TextAsset : Object
     {
-        public TextAsset() : this("") { }
         public TextAsset(string text) { this.text = text; }
         public string text { get; }
     }
@@ -202,7 +181,6 @@ namespace UnityEngine
         };
 
         public static T FromJson<T>(string json) => JsonSerializer.Deserialize<T>(json, s_options);
-        public static string ToJson(object obj) => obj == null ? "" : JsonSerializer.Serialize(obj, obj.GetType(), s_options);
     }
 
     public enum RuntimePlatform
@@ -214,7 +192,6 @@ namespace UnityEngine
     public enum NetworkReachability
     {
         NotReachable,
-        ReachableViaCarrierDataNetwork,
         ReachableViaLocalAreaNetwork,
     }
 
@@ -253,8 +230,6 @@ namespace UnityEngine
         public static Logger unityLogger { get; } = new Logger();
 
         public static void Log(object message) { if (unityLogger.logEnabled) Console.WriteLine(message); }
-        public static void LogWarning(object message) => Log("Warning: " + message);
-        public static void LogError(object message) => Log("Error: " + message);
     }
 
     public static class SystemInfo
@@ -270,8 +245,4 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public static class SceneManager
-    {
-        public static int sceneCount => 1;
-    }
 }

@@ -4,14 +4,8 @@ namespace UnityEngine
     public enum TextAnchor
     {
         UpperLeft,
-        UpperCenter,
-        UpperRight,
         MiddleLeft,
         MiddleCenter,
-        MiddleRight,
-        LowerLeft,
-        LowerCenter,
-        LowerRight,
     }
 }
 
@@ -27,12 +21,10 @@ namespace UnityEngine.UI
         public string text = "";
         public TextAnchor alignment = TextAnchor.UpperLeft;
         public float lineSpacing = 1f;
-        public int fontSize = 14;
     }
 
     public class Image : Graphic
     {
-        public Sprite sprite;
         public float fillAmount = 1f;
     }
 
@@ -48,7 +40,6 @@ namespace UnityEngine.UI
 
     public class InputField : MonoBehaviour
     {
-        public string text = "";
     }
 
     public class CanvasScaler : MonoBehaviour

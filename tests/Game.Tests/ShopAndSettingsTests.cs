@@ -62,6 +62,12 @@ namespace Game.Tests
             Wait(5f);
         }
 
+        static float MasterVolume()
+        {
+            AudioManager.Instance.GetAudioMixer().GetFloat("MasterVolume", out float volume);
+            return volume;
+        }
+
         void Back()
         {
             Input.SimulateKeyDown(KeyCode.Escape);
@@ -79,6 +85,7 @@ namespace Game.Tests
             Press(settings.OnSoundPress);
             Press(settings.OnHapticPressed);
             Assert.True(Anim(settings, "ButtonSound", "AudioOnToOff") && Anim(settings, "ButtonHaptic", "HapticOnToOff"));
+            Assert.Equal(-80f, MasterVolume());
             Press(settings.OnQuitPressed);
             Assert.False(PopupBase.IsTherePopupActive());
 
@@ -266,9 +273,11 @@ namespace Game.Tests
             GameplayScreen game = Assert.IsType<GameplayScreen>(CurrentScreen());
             AudioSource[] music = Find<Level>().GetComponents<AudioSource>();
             bool playingDuringAd = true;
+            float volumeDuringAd = 0f;
             AdsManager.Instance.SetCanShowIntersitialAtLocationDelegate(location =>
             {
                 playingDuringAd = music.Any(s => s.enabled);
+                volumeDuringAd = MasterVolume();
                 return GameSettingsUtils.Instance.CanShowInterstitialAtLocation(location);
             });
 
@@ -276,7 +285,9 @@ namespace Game.Tests
             Wait(0.5f);
             Assert.Contains("Ad: interstitial you_win_next_level", output);
             Assert.False(playingDuringAd);
+            Assert.Equal(-80f, volumeDuringAd);
             Assert.True(music.All(s => s.enabled));
+            Assert.Equal(0f, MasterVolume());
             Assert.Equal(1, LevelManager.Instance.GetCurrentLevel());
         }
     }

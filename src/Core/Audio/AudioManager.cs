@@ -12,9 +12,12 @@ namespace Core.Audio
         }
 
         private const string AUDIO_ENABLED = "audio_enabled";
+        // The mixer's exposed master volume, in decibels.
+        private const string MASTER_VOLUME = "MasterVolume";
+        private const float VOLUME_ON = 0f;
+        private const float VOLUME_OFF = -80f;
 
         private AudioMixer m_mixer;
-        private bool m_mutedForAds;
 
         public bool AudioEnabled
         {
@@ -29,13 +32,13 @@ namespace Core.Audio
 
         public void MuteForAds()
         {
-            m_mutedForAds = true;
+            GetAudioMixer().SetFloat(MASTER_VOLUME, VOLUME_OFF);
         }
 
-        // Back to the saved setting after an ad.
+        // Sets the volume back from the saved setting.
         public void UpdateChannels()
         {
-            m_mutedForAds = false;
+            GetAudioMixer().SetFloat(MASTER_VOLUME, AudioEnabled ? VOLUME_ON : VOLUME_OFF);
         }
 
         public AudioMixer GetAudioMixer()
@@ -43,22 +46,17 @@ namespace Core.Audio
             if (m_mixer == null)
             {
                 m_mixer = new AudioMixer();
+                UpdateChannels();
             }
             return m_mixer;
         }
 
         public void PlayOneShot(string clip, int channel = 0, float volume = 1f)
         {
-            if (!AudioEnabled || m_mutedForAds)
-            {
-                return;
-            }
-            // No clip to play.
         }
 
         public void PlayOneShot(string clip, AUDIO_GROUPS group, float volume)
         {
-            PlayOneShot(clip, 0, volume);
         }
     }
 }

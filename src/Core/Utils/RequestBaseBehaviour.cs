@@ -13,7 +13,7 @@ namespace Core.Utils
         // The key names the request, so WebImage.CancelRequest(key) can drop it.
         protected WebImage ImageRequest(string url, Action<WebImage.ServerImage> onSuccess, Action<string> onFail, Action<float> onProgress, string key)
         {
-            return new WebImage(url, onSuccess, onFail, onProgress, key);
+            return new WebImage(url, onSuccess, onFail, key);
         }
     }
 }
