@@ -15,7 +15,6 @@ namespace Game.Tests
 {
     public class LevelSelectTests : World
     {
-        static LevelManager Levels => MonoSingleton<LevelManager>.Instance;
 
         // Levels 0..lastCompleted won (the tutorial among them), a new start, then Play on the start screen.
         LevelSelectScreenLooper Open(int lastCompleted = 0, params string[] owned)

@@ -14,23 +14,12 @@ namespace Game.Tests
 {
     public class PlayTests : World
     {
-        static LevelManager Levels => MonoSingleton<LevelManager>.Instance;
         static State St(int level) => Levels.GetLevelState(level);
         static int Failed(int level) => SaveDataManager.GetInt("times_level_failed", level.ToString());
         static T Get<T>(object o, string field) => (T)o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
         static float Speed() => Get<float>(Find<Track>(), "m_trackSpeed");
         static bool Shown(Component c, string path) => c.transform.Find(path).gameObject.activeInHierarchy;
         static Ball[] Balls(bool live) => UnityEngine.Object.FindObjectsOfType<Ball>().Where(b => b.GetComponent<Collider2D>().enabled == live).ToArray();
-
-        static string Log(Action action)
-        {
-            TextWriter console = Console.Out;
-            StringWriter log = new StringWriter();
-            Console.SetOut(log);
-            action();
-            Console.SetOut(console);
-            return log.ToString();
-        }
 
         // First start: the info screen and the VIP popup closed over the tutorial level.
         GameplayScreen FirstStart()
@@ -130,7 +119,7 @@ namespace Game.Tests
             Assert.Equal(State.COMPLETED, St(1));
             Assert.Equal(State.UNLOCKED, St(2));
             Action[] exits = { () => Wait(5.2f), () => screen.Win_OnNextLevelPressed(false), screen.Win_OnRestartPressed, () => screen.Win_OnHomePressed(false) };
-            string log = Log(() => Press(exits[exit]));
+            string log = Output(() => Press(exits[exit]));
             Assert.Contains("looper_game_over_stats level_number=1 level_id=level_02 total_beats=3 last_beat=3 status=complete", log);
             Assert.Contains("next_option=" + option, log);
             Assert.NotSame(screen, CurrentScreen());
@@ -207,7 +196,7 @@ namespace Game.Tests
 
             Press(Find<HelpingHandWidget>().OnPressed);
             Press(Find<SlowDownWidget>().OnPressed);
-            Assert.Contains("Ad: rewarded video solution_reward", Log(() => Press(Find<SolutionWidget>().OnPressed)));
+            Assert.Contains("Ad: rewarded video solution_reward", Output(() => Press(Find<SolutionWidget>().OnPressed)));
             Assert.True(Shown(screen, "BallPill/Ball2/invalid"));
             Assert.Equal(speed * 0.6f, Speed(), 3);
             Find<Level>().SpawnExample(); // example balls laid over each other never collide
@@ -220,7 +209,7 @@ namespace Game.Tests
             LevelFailedPopUp popup = Lose(screen);
             Assert.True(last);
             Assert.True(Shown(popup, "ButtonSkip"));
-            Assert.Contains("skip_level_accepted", Log(() => Press(popup.PressedSkipButton)));
+            Assert.Contains("skip_level_accepted", Output(() => Press(popup.PressedSkipButton)));
 
             Assert.Equal(State.COMPLETED, St(0));
             Assert.Equal(1, Assert.IsType<GameplayScreen>(CurrentScreen()).GetLevelNumber());
@@ -284,7 +273,7 @@ namespace Game.Tests
             {
                 Levels.CompletedLevel(level);
             }
-            string log = Log(() => Open(level));
+            string log = Output(() => Open(level));
             GameplayScreen screen = Find<GameplayScreen>();
             Assert.Equal(new[] { hand, slow, solution }, new[] { "HelpingHand", "SlowDown", "Solution" }.Select(w => Shown(screen, "BallPill/HelpersA/HelperButtons/" + w)));
             Assert.Equal(solution, log.Contains("see_solution_offered"));

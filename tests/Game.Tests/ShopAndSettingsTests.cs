@@ -12,16 +12,6 @@ namespace Game.Tests
 {
     public class ShopAndSettingsTests : World
     {
-        static string Output(Action action)
-        {
-            TextWriter old = Console.Out;
-            StringWriter output = new StringWriter();
-            Console.SetOut(output);
-            action();
-            Console.SetOut(old);
-            return output.ToString();
-        }
-
         static int Today => (int)(DateTime.Now.Date - DateTime.UnixEpoch).TotalDays;
 
         static LooperServerObject.LooperGameSettings Settings => LooperGameSettingsManager.Instance.GetGameSettings();

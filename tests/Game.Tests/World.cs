@@ -77,6 +77,25 @@ namespace Game.Tests
             PlayerLoop.Frame(1f / 60f);
         }
 
+        protected static LevelManager Levels => MonoSingleton<LevelManager>.Instance;
+
+        /// <summary>What the game and the stand-ins print while the action runs.</summary>
+        protected static string Output(Action action)
+        {
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return output.ToString();
+        }
+
         protected static T Find<T>() where T : UnityEngine.Object
         {
             return UnityEngine.Object.FindObjectsOfType<T>().LastOrDefault();

@@ -59,22 +59,6 @@ namespace Game.Tests
         static string[] Texts(Component c) => c.GetComponentsInChildren<Text>().Where(t => t.gameObject.activeInHierarchy).Select(t => t.text).ToArray();
         static CustomiseMonoCategoryCell Cell(int row) => (CustomiseMonoCategoryCell)CurrentScreen().GetComponentInChildren<TableView>().GetCellAtIndex(row);
 
-        static string Log(Action action)
-        {
-            TextWriter console = Console.Out;
-            StringWriter log = new StringWriter();
-            Console.SetOut(log);
-            try
-            {
-                action();
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            return log.ToString();
-        }
-
         [Fact]
         public void FirstStartEquipsAndOwnsTheDefaultBeat()
         {
@@ -155,7 +139,7 @@ namespace Game.Tests
             Press(() => Cell(1).OnItemPressed(0));
             Assert.Equal("beat_3", Equipped());
             Assert.Equal(new[] { "beat_3 (equipped)" }, Texts(Cell(1)));
-            Assert.Contains("Analytics: costmetics_changed", Log(() => Press(customise.OnBackButtonPressed)));
+            Assert.Contains("Analytics: costmetics_changed", Output(() => Press(customise.OnBackButtonPressed)));
             Assert.IsType<StartScreen>(CurrentScreen());
 
             Restart();
@@ -191,7 +175,7 @@ namespace Game.Tests
             }
             MonoCategoryCustomiseScreen customise = Assert.IsType<MonoCategoryCustomiseScreen>(CurrentScreen());
             Assert.Equal(new[] { "beat_default (equipped)" }, Texts(Cell(0)));
-            Assert.DoesNotContain("costmetics_changed", Log(() => Press(customise.OnBackButtonPressed)));
+            Assert.DoesNotContain("costmetics_changed", Output(() => Press(customise.OnBackButtonPressed)));
             Assert.Same(below, CurrentScreen());
         }
 
