@@ -605,7 +605,7 @@ public class GameplayScreen : XPBarScreen
             }
             else
             {
-                if (m_complete && m_readyToFillNextLevel)
+                if (m_complete && m_readyToFillNextLevel && m_nextLevelUI.activeSelf)
                 {
                     float filltime = settings.nextLevelAutoPressTime / 1000f;
 

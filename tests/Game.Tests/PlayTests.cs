@@ -31,7 +31,7 @@ namespace Game.Tests
         }
 
         // A returning player opens the level as a level cell does.
-        GameplayScreen Open(int level, bool fromLevelSelect = false)
+        GameplayScreen Open(int level, bool fromLevelSelect = false, bool special = false)
         {
             Find<ButtonFunc>()?.OnClick();
             SaveDataManager.SetBool("tutorial_completed", true);
@@ -42,7 +42,7 @@ namespace Game.Tests
                 Press(Find<StartScreen>().OnPlayPressed);
             }
             GameplayScreen screen = (GameplayScreen)LooperScreenManager.PushScreen(LooperScreenManager.Screen.GAME_SCREEN);
-            screen.Configure(level, Levels.GetLevel(level));
+            screen.Configure(level, Levels.GetLevel(level), special);
             Wait(1f);
             return screen;
         }
@@ -124,6 +124,19 @@ namespace Game.Tests
             Assert.Contains("next_option=" + option, log);
             Assert.NotSame(screen, CurrentScreen());
             Assert.Equal(opened, (CurrentScreen() as GameplayScreen)?.GetLevelNumber() ?? -1);
+        }
+
+        [Fact]
+        public void TheLastLevelsWinScreenStaysWithNoNextLevel()
+        {
+            GameplayScreen screen = Open(Levels.GetNumLevels() - 1, false, true);
+            Tap(screen, Levels.GetLevel(Levels.GetNumLevels() - 1).beats.Length, 1f);
+            Wait(4f);
+            Press(Assert.IsType<Core.XP.XPRewardScreen>(CurrentScreen()).OnClosePressed);
+            Wait(5.2f);
+            Assert.Same(screen, CurrentScreen());
+            Assert.True(Shown(screen, "LevelComplete"));
+            Assert.Equal("Level 20", Get<Text>(screen, "m_levelNumberUI").text);
         }
 
         [Theory]

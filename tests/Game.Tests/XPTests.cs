@@ -91,6 +91,18 @@ namespace Game.Tests
             Assert.Equal(1, Assert.IsType<GameplayScreen>(CurrentScreen()).GetLevelNumber());
         }
 
+        [Fact]
+        public void CuttingTheUnlockingBarShortStillAutoNexts()
+        {
+            Returning(60);
+            GameplayScreen screen = Win(0);
+            Press(screen.OnCustomisePressed);
+            Press(Assert.IsType<MonoCategoryCustomiseScreen>(CurrentScreen()).OnBackButtonPressed);
+            Assert.True(Owns("beat_1"));
+            Wait(4.2f);
+            Assert.Equal(1, Assert.IsType<GameplayScreen>(CurrentScreen()).GetLevelNumber());
+        }
+
         [Theory]
         [InlineData(0, false, true, 0)]
         [InlineData(9, true, false, 0)]

@@ -70,7 +70,7 @@ namespace Core.XP
             Refresh();
             InventoryItem reward = m_rewardScreen != null ? m_reward : null;
             m_reward = null;
-            XPSystemEvents.SendXPBarFinishedFilling(reward != null);
+            XPSystemEvents.SendXPBarFinishedFilling(showReward && reward != null);
             if (showReward && reward != null)
             {
                 global::UI.Screen screen = MonoSingleton<global::UI.ScreenManager>.Instance.PushScreen(m_rewardScreen);
