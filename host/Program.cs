@@ -113,14 +113,41 @@ public static class Program
         return false;
     }
 
-    // A tap on a button: the button's handler is the public METHOD of the top popup/screen or of the N-th active TYPE;
-    // ARG is the value the button passes (e.g. a slot index), other parameters get their defaults.
+    static bool Under(Transform t, Transform parent)
+    {
+        for (; t != null; t = t.parent)
+        {
+            if (t == parent)
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    // Whether a text under c that the player sees reads label.
+    static bool Shows(Component c, string label)
+    {
+        foreach (Text t in c.GetComponentsInChildren<Text>())
+        {
+            if (t.gameObject.activeInHierarchy && t.text != null && t.text.Contains(label))
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    // A tap on what is on screen: without TYPE, a button of the top popup/screen labelled [METHOD]; with TYPE, the N-th
+    // active TYPE widget (labelled [METHOD TYPE]) or cell (its On...Pressed handler) on the top popup/screen or over it.
+    // Managers, screens and popups are not reached by TYPE. ARG is the value the button passes (e.g. a slot index).
     static void Press(string method, string type, int n, string arg)
     {
-        object target = null;
+        Component top = Top();
+        Component target = null;
         if (type == null)
         {
-            target = Top();
+            target = top != null && Shows(top, "[" + method + "]") ? top : null;
         }
         else
         {
@@ -128,14 +155,20 @@ public static class Program
             {
                 if (IsA(o.GetType(), type) && n-- == 0)
                 {
-                    target = o;
+                    target = (Component)o;
                     break;
                 }
             }
+            bool onScreen = target != null && top != null && (Under(target.transform, top.transform) || target.transform.root != top.transform.root);
+            bool cell = target != null && (IsA(target.GetType(), "TableViewCell") || IsA(target.GetType(), "LevelSelectCellBase")) && method.StartsWith("On") && method.EndsWith("Pressed");
+            if (!onScreen || IsA(target.GetType(), "MonoSingleton`1") || IsA(target.GetType(), "Screen") || IsA(target.GetType(), "PopupBase") || !(cell || Shows(target, "[" + method + " " + type + "]")))
+            {
+                target = null;
+            }
         }
-        if (target == null || (target is UnityEngine.Object uo && !uo))
+        if (target == null || !target)
         {
-            Console.WriteLine("error: no " + (type ?? "screen or popup") + " to press");
+            Console.WriteLine("error: no " + (type ?? "button") + " showing " + method + " on screen");
             return;
         }
         MethodInfo m = null;
