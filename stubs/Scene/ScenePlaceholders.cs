@@ -52,6 +52,11 @@ public static class ScenePlaceholders
         {
             Resources.Register("MusicScriptableObjects/" + name, Music(name));
         }
+        // Silent placeholders for the sound effects the scripts ask AudioManager to play.
+        foreach (string name in new[] { "AUDIO_SFX_CONFIRM", "AUDIO_SFX_POPUP_APPEARS", "AUDIO_SFX_PRESSED_START", "HELPING_HAND_REMOVES", "INGAME_BEATS_COLLIDE", "INGAME_COUNTDOWN_BEEP", "INGAME_LEVEL_COMPLETE", "INGAME_SPAWN_BEAT", "MENU_BACK", "MENU_SELECT", "MENU_START", "MENU_TOGGLE_OFF", "MENU_TOGGLE_ON" })
+        {
+            Resources.Register("Audio/" + name, AudioClip.Create(name, 0.5f));
+        }
         using (JsonDocument items = JsonDocument.Parse(Resources.Load<TextAsset>("items").text))
         {
             foreach (JsonElement item in items.RootElement.GetProperty("items").EnumerateArray())

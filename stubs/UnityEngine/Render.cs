@@ -77,6 +77,7 @@ namespace UnityEngine
         public Audio.AudioMixerGroup outputAudioMixerGroup;
 
         public void Play() { }
+        public void PlayOneShot(AudioClip clip, float volumeScale) { }
     }
 
     public struct AnimatorStateInfo

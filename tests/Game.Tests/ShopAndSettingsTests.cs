@@ -76,6 +76,8 @@ namespace Game.Tests
             Press(settings.OnHapticPressed);
             Assert.True(Anim(settings, "ButtonSound", "AudioOnToOff") && Anim(settings, "ButtonHaptic", "HapticOnToOff"));
             Assert.Equal(-80f, MasterVolume());
+            // The toggle's sound goes out through the mixer that is now muted.
+            Assert.NotNull(Assert.Single(AudioManager.Instance.GetComponents<AudioSource>()).outputAudioMixerGroup);
             Press(settings.OnQuitPressed);
             Assert.False(PopupBase.IsTherePopupActive());
 
