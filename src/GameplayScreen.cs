@@ -582,9 +582,8 @@ public class GameplayScreen : XPBarScreen
                     {
                         if (m_fillTimer > 1f)
                         {
-                            // This can fire on every frame until the screen changes; the early
-                            // return in the handler on m_specialLevelCoroutine and the XP bar
-                            // interrupt are what stand between repeated calls.
+                            // Fires once: past its early return on m_specialLevelCoroutine the
+                            // handler clears m_readyToFillNextLevel.
                             Win_OnHomePressed(true);
                         }
                         else
@@ -870,6 +869,7 @@ public class GameplayScreen : XPBarScreen
     {
         MonoSingleton<CallAndroidHelper>.Instance.CallAndroid("100", null);
         // Leaving from pause counts as a failure and eases dynamic difficulty.
+        m_gamePlayFinishTime = Date.GetEpochTimeMills();
         SendGameOverEvent("failed", "pause", "home");
         LooperSaveManager.DecreaseDynamicDifficulty();
         MonoSingleton<AudioManager>.Instance.PlayOneShot(SFX_SELECT, 2);
@@ -886,6 +886,7 @@ public class GameplayScreen : XPBarScreen
         {
             return;
         }
+        m_readyToFillNextLevel = false;
 
         SendGameOverEvent("complete", "complete", auto ? "auto_home" : "home");
 
@@ -901,6 +902,7 @@ public class GameplayScreen : XPBarScreen
 
     public void Pause_OnRestartPressed()
     {
+        m_gamePlayFinishTime = Date.GetEpochTimeMills();
         SendGameOverEvent("failed", "pause", "retry");
         LooperSaveManager.DecreaseDynamicDifficulty();
         MonoSingleton<AudioManager>.Instance.PlayOneShot(SFX_SELECT, 2);
@@ -982,7 +984,7 @@ public class GameplayScreen : XPBarScreen
             bool tutCompleted = SaveDataManager.GetBool("tutorial_completed");
             if (m_gameOver == false && m_complete == false)
             {
-                if (tutCompleted)
+                if (tutCompleted && !m_pauseUI.activeSelf)
                 {
                     m_pauseUI.SetActive(true);
                     SetTimeScale(0f);
@@ -1024,6 +1026,7 @@ public class GameplayScreen : XPBarScreen
 
     void NextLevelAction(bool auto)
     {
+        m_readyToFillNextLevel = false;
         // Sent after the bar interrupt, so the stats come after the XP animation.
         SendGameOverEvent("complete", "complete", auto ? "auto_next_level" : "next_level");
         SilenceGameAudio(true);

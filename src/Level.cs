@@ -633,7 +633,7 @@ public class Level : MonoBehaviour
 
 		if(SoundLayerProgressionHasBeenDefined())
 		{
-			if(m_currentSpawnLocation < m_audioSources.Count)
+			if(m_currentSpawnLocation - 1 < m_audioSources.Count)
 			{
 				SetIndividualMusicTrackVolumes(m_currentSpawnLocation - 1);
 			}
@@ -642,7 +642,7 @@ public class Level : MonoBehaviour
 		{
 			for(int i = 0; i < m_audioSources.Count; ++i)
 			{
-				m_audioSources[i].volume = (i != m_currentSpawnLocation) ? 0 : m_musicVolume;
+				m_audioSources[i].volume = (i != m_currentSpawnLocation - 1) ? 0 : m_musicVolume;
 			}
 		}
 	}

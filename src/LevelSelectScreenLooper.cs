@@ -246,11 +246,11 @@ using UnityEngine.UI;
 
             yield return null;
 
-            //tableview deals in arrays, so levels per world is (rows * numLevels in each) - 1
-            var levelsPerWorld = m_cellConfig.LevelsPerRow * (m_cellConfig.RowsPerBlock - 1);
+            //tableview deals in arrays, so levels per world is (rows * numLevels in each) - 1, plus the special cell
+            var levelsPerWorld = m_cellConfig.LevelsPerRow * (m_cellConfig.RowsPerBlock - 1) + 1;
 
-            // With 9 levels per world, level 20 gives world 2; it scrolls to that world's title
-            // row at 10, and row 11, the first level row, gets the hand.
+            // With 10 levels per world, level 18 gives world 1 (zero-based); it scrolls to that
+            // world's title row at 5, and row 6, the first level row, gets the hand.
             var marker = levelNumber / levelsPerWorld;
             float scroll = ROWS_PER_WORLD * marker;
             float newScroll = m_tableView.GetScrollForIndex((int)scroll, true);

@@ -164,10 +164,10 @@ public class MonoCategoryCustomiseScreen : XPBarScreen, ITableViewDataSource
                             {
                                 if (!m_inventoryItems.Contains(beatInv))
                                 {
-                                    // Beats go in at index 1, after the first item, so the later
-                                    // ones end up in front of the earlier ones. This throws if the
-                                    // list is empty. Contains skips beats the user already owns.
-                                    m_inventoryItems.Insert(1, beatInv);
+                                    // Beats go in at index 1, after the first item (or first in an
+                                    // empty list), so the later ones end up in front of the earlier
+                                    // ones. Contains skips beats the user already owns.
+                                    m_inventoryItems.Insert(Math.Min(1, m_inventoryItems.Count), beatInv);
                                 }
                             }
                         }

@@ -60,9 +60,6 @@ public class SlowDownWidget : VideoRewardWidgetBase
 
     protected override void ActivateRewards()
     {
-        // This runs before the connection check and the ad, so slow-down is turned on even when
-        // offline or when the ad is not finished.
-        VideoRewards.ActivateSlowDown(LevelManager.Instance.GetCurrentLevel());
         if (Application.internetReachability == NetworkReachability.NotReachable)
         {
             PopupBase.ShowPopup<PopupNoConnection>("Prefabs/PopUps/PopUpNoConnection");

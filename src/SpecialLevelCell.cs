@@ -50,6 +50,9 @@ public class SpecialLevelCell : LevelSelectCellBase
 
         m_levelNumber.text = "<size=700>" + (worldIndex + 1) + "</size>" + "\n<color=yellow>看视频可提前解锁</color>";
 
+        // The world index as a string is the label that SetUnlocked and SetComplete display; it
+        // is set first because base Configure calls SetState.
+        leveUnmber = worldIndex.ToString();
         // Base Configure also writes m_levelNumber.text and then calls SetState, so the text seen
         // after this call is whatever base and the hooks last wrote.
         base.Configure(worldIndex, levelNumber, hasUnlockedAllLevles);
@@ -58,8 +61,6 @@ public class SpecialLevelCell : LevelSelectCellBase
         
 
         leveNumber = levelNumber;
-        // The world index as a string is the label that SetUnlocked and SetComplete display.
-        leveUnmber = worldIndex.ToString();
         m_levelNumber.alignment = TextAnchor.MiddleCenter;
         m_levelNumber.lineSpacing = 0.5f;
 

@@ -178,6 +178,30 @@ namespace Game.Tests
             Assert.IsType<StartScreen>(CurrentScreen());
         }
 
+        [Fact]
+        public void ClosingTheSpecialPopupAfterPlayingOnStillScrollsToTheNextWorld()
+        {
+            for (int i = 10; i <= 16; i++)
+            {
+                Levels.CompletedLevel(i);
+            }
+            TableView table = Table(Open(8));
+            table.scroll = 0f;
+            Wait(0.1f);
+            Press(Cell<SpecialLevelCell>(9).OnPressed);
+            Press(Find<SpecialLevelPopUp>().OnClosedPressed);
+            Wait(2f);
+            Assert.Equal(table.GetScrollForIndex(5, true) - 50f, table.scroll);
+        }
+
+        [Fact]
+        public void AnUnlockedSpecialCellShowsItsWorldNumber()
+        {
+            BucketProgress.SetLevelState(9, State.UNLOCKED);
+            Open();
+            Assert.Equal("1", Number(Cell<SpecialLevelCell>(9)));
+        }
+
         [Theory]
         [InlineData(0, 0)]
         [InlineData(8, 0)]

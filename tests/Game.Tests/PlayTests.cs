@@ -175,6 +175,10 @@ namespace Game.Tests
             Wait(1f);
             Assert.Equal(at, ball.position);
             Press(screen.ToggleAudio);
+            Press(screen.ToggleAudio);
+            AudioSource[] music = Find<Level>().GetComponents<AudioSource>();
+            Assert.Equal(new[] { 0 }, Enumerable.Range(0, music.Length).Where(j => music[j].volume == 1f)); // the one layer earned
+            Press(screen.ToggleAudio);
             Press(screen.OnHapticPressed);
 
             Press(screen.OnContinuePressed);
@@ -206,6 +210,11 @@ namespace Game.Tests
             screen = Assert.IsType<GameplayScreen>(CurrentScreen());
             Wait(1f);
             float speed = Speed();
+            Application.internetReachability = NetworkReachability.NotReachable;
+            Press(Find<SlowDownWidget>().OnPressed);
+            Assert.False(VideoRewards.IsSlowDownActive(0));
+            Press(Assert.IsType<PopupNoConnection>(PopupBase.GetOpenPopups().Last()).OnOKPressed);
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 
             Press(Find<HelpingHandWidget>().OnPressed);
             Press(Find<SlowDownWidget>().OnPressed);
