@@ -10,26 +10,23 @@ public class Analytics : MonoBehaviour
 {
 	private void Awake()
 	{
-		bool hasKey = PlayerPrefs.HasKey("haveRead");
-		if (hasKey)
+		if (PlayerPrefs.HasKey("haveRead"))
 		{
 			// Zero means the player has not yet read the info screen; any other stored value skips
 			// it.
-			bool flag = PlayerPrefs.GetInt("haveRead") == 0;
-			if (flag)
+			if (PlayerPrefs.GetInt("haveRead") == 0)
 			{
 				Core.Utils.MonoSingleton<Load>.Instance.LoadAssets("ins", "CanvasINS", delegate(UnityEngine.Object obj)
 				{
 					(UnityEngine.Object.Instantiate(obj) as GameObject).AddComponent<ButtonFunc>();
 				});
 			}
-			bool flag2 = Application.platform == RuntimePlatform.IPhonePlayer;
-			if (flag2)
+			if (Application.platform == RuntimePlatform.IPhonePlayer)
 			{
 				Application.targetFrameRate = 60;
 			}
 			// Runs whether or not the screen was shown.
-			FB.Init(new InitDelegate(this.FBInitCallback), null, null);
+			FB.Init(FBInitCallback, null, null);
 		}
 		else
 		{
@@ -40,12 +37,11 @@ public class Analytics : MonoBehaviour
 			{
 				(UnityEngine.Object.Instantiate(obj) as GameObject).AddComponent<ButtonFunc>();
 			});
-			bool flag3 = Application.platform == RuntimePlatform.IPhonePlayer;
-			if (flag3)
+			if (Application.platform == RuntimePlatform.IPhonePlayer)
 			{
 				Application.targetFrameRate = 60;
 			}
-			FB.Init(new InitDelegate(this.FBInitCallback), null, null);
+			FB.Init(FBInitCallback, null, null);
 		}
 	}
 

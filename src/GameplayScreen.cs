@@ -165,7 +165,7 @@ public class GameplayScreen : XPBarScreen
         UIEvents.XPRewardClosed += HandleXPRewardClosed;
         XPSystemEvents.XPBarFinishedFilling += HandleXPBarFinishedFilling;
 
-        GameObject level = (GameObject)Instantiate(m_prefabLevel);
+        GameObject level = Instantiate(m_prefabLevel);
         m_level = level.GetComponent<Level>();
 
         if (m_loadingSpinner == null)
@@ -410,7 +410,7 @@ public class GameplayScreen : XPBarScreen
     /// </summary>
     public void HandleBallsCollided()
     {
-        if (m_complete == false && m_gameOver == false && m_gameOver == false)
+        if (m_complete == false && m_gameOver == false)
         {
             m_gamePlayFinishTime = Date.GetEpochTimeMills();
             // Closes the current play span before the failure is recorded.
@@ -544,8 +544,7 @@ public class GameplayScreen : XPBarScreen
         {
             if (crossPromoAvailable)
             {
-                GameObject crossPromo;
-                crossPromo = Instantiate(m_crossPromoAmbientModel, parent) as GameObject;
+                GameObject crossPromo = Instantiate(m_crossPromoAmbientModel, parent);
                 crossPromo.GetComponent<CrossPromotionAmbient>().Init(CrossPromotionLocations.AMBIENT, locationString);
             }
         }

@@ -236,9 +236,9 @@ using UnityEngine.UI;
             //tableview deals in arrays, so levels per world is (rows * numLevels in each) - 1
             var levelsPerWorld = m_cellConfig.LevelsPerRow * (m_cellConfig.RowsPerBlock - 1); // subtract one because of the special cell
             var marker = specialLevel / levelsPerWorld;
-            float scroll = (ROWS_PER_WORLD * marker) - 1;
-            float newScroll = m_tableView.GetScrollForIndex((int)scroll, true);
-            StartCoroutine(AnimateToScrollY(newScroll - SPECIAL_LEVEL_SCROLL_OFFSET, SPECIAL_LEVEL_SCROLL_SPEED, (int)scroll, true));
+            int scroll = (ROWS_PER_WORLD * marker) - 1;
+            float newScroll = m_tableView.GetScrollForIndex(scroll, true);
+            StartCoroutine(AnimateToScrollY(newScroll - SPECIAL_LEVEL_SCROLL_OFFSET, SPECIAL_LEVEL_SCROLL_SPEED, scroll, true));
         }
 
         IEnumerator DelayScrollToLevel(int levelNumber)
@@ -252,12 +252,12 @@ using UnityEngine.UI;
             // With 10 levels per world, level 18 gives world 1 (zero-based); it scrolls to that
             // world's title row at 5, and row 6, the first level row, gets the hand.
             var marker = levelNumber / levelsPerWorld;
-            float scroll = ROWS_PER_WORLD * marker;
-            float newScroll = m_tableView.GetScrollForIndex((int)scroll, true);
+            int scroll = ROWS_PER_WORLD * marker;
+            float newScroll = m_tableView.GetScrollForIndex(scroll, true);
 
-            float newScrollMarker = (ROWS_PER_WORLD * marker) + 1;
+            int newScrollMarker = (ROWS_PER_WORLD * marker) + 1;
 
-            StartCoroutine(AnimateToScrollY(newScroll - SPECIAL_LEVEL_SCROLL_OFFSET, SPECIAL_LEVEL_SCROLL_SPEED, (int)newScrollMarker, false));
+            StartCoroutine(AnimateToScrollY(newScroll - SPECIAL_LEVEL_SCROLL_OFFSET, SPECIAL_LEVEL_SCROLL_SPEED, newScrollMarker, false));
         }
 
         IEnumerator ScrollToUnlockedLevel()
@@ -271,8 +271,8 @@ using UnityEngine.UI;
             // per world.
             var levelsPerWorld = m_cellConfig.LevelsPerRow * (m_cellConfig.RowsPerBlock) - 2;
             var marker = unlockedLevel / levelsPerWorld; //what "world" is this in?
-            float scroll = ROWS_PER_WORLD * marker;
-            float newScroll = m_tableView.GetScrollForIndex((int)scroll, true);
+            int scroll = ROWS_PER_WORLD * marker;
+            float newScroll = m_tableView.GetScrollForIndex(scroll, true);
             // Targets near the top snap to zero, so early worlds open fully scrolled up.
             if (newScroll <= SCROLL_THRESHOLD)
             {

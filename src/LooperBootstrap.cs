@@ -67,7 +67,7 @@ public class LooperBootstrap : Core.Bootstrap
     
     protected override void InitAdsCanShowInterstitial()
     {
-        MonoSingleton<Core.Ads.AdsManager>.Instance.SetCanShowIntersitialAtLocationDelegate(new Core.Ads.AdsManager.CanShowIntersitialAtLocation(MonoSingleton<GameSettingsUtils>.Instance.CanShowInterstitialAtLocation));
+        MonoSingleton<Core.Ads.AdsManager>.Instance.SetCanShowIntersitialAtLocationDelegate(MonoSingleton<GameSettingsUtils>.Instance.CanShowInterstitialAtLocation);
     }
 
 	protected override void InitProductManager()

@@ -110,10 +110,7 @@ public class MonoCategoryCustomiseScreen : XPBarScreen, ITableViewDataSource
 
         PopulateData();
 
-        float tableViewHeight;
-        var tableViewRectTransform = m_tableView.transform as RectTransform;
-        var rect = tableViewRectTransform.rect;
-        tableViewHeight = rect.height;
+        float tableViewHeight = (m_tableView.transform as RectTransform).rect.height;
 
         float cellPrefabHeight = (m_cellPrefab.transform as RectTransform).rect.height;
 

@@ -175,7 +175,7 @@ public class SettingsPopUp : PopupBase
         {
             if (hasCrossPromotion)
             {
-                GameObject crossPromoChild = Instantiate(m_crossPromoAmbientModel, m_crossPromoAmbientContainer.transform) as GameObject;
+                GameObject crossPromoChild = Instantiate(m_crossPromoAmbientModel, m_crossPromoAmbientContainer.transform);
                 
                 CrossPromotionAmbient crossPromotionAmbient = crossPromoChild.GetComponent<CrossPromotionAmbient>();
                 crossPromotionAmbient.Init(CrossPromotionLocations.SETTINGS, CROSS_PROMOLOCATION, null);

@@ -92,7 +92,7 @@ public class SpecialLevelCell : LevelSelectCellBase
 
                 //需要取消上一个请求
                 WebImage.CancelRequest(GetInstanceID().ToString());
-                ImageRequest("http://cdn.levels.example/" + levelBezierInfo.imageUrl, ImageSuccessCallback, ImageFailedCallback, null, GetInstanceID().ToString());
+                ImageRequest(imageUrl, ImageSuccessCallback, ImageFailedCallback, null, GetInstanceID().ToString());
             }
         }
     }

@@ -103,7 +103,7 @@ namespace UI.Popups
             {
                 if (hasCrossPromotion)
                 {
-                    GameObject crossPromoChild = Instantiate(m_crossPromoAmbientModel, m_crossPromoAmbientContainer.transform) as GameObject;
+                    GameObject crossPromoChild = Instantiate(m_crossPromoAmbientModel, m_crossPromoAmbientContainer.transform);
                     
                     CrossPromotionAmbient crossPromotionAmbient = crossPromoChild.GetComponent<CrossPromotionAmbient>();
                     crossPromotionAmbient.Init(CrossPromotionLocations.AMBIENT, CROSS_PROMOLOCATION, null);
