@@ -249,7 +249,7 @@ public class GameplayScreen : XPBarScreen
         base.OnDisable();
         // Hides the level while another screen covers this one; OnEnable restores it.
         m_level.EnableTrackAndBalls(false);
-        m_level.EnableSpawnContainter(false);
+        m_level.EnableSpawnContainer(false);
         m_fillTimer = 0f;
     }
 
@@ -258,7 +258,7 @@ public class GameplayScreen : XPBarScreen
         base.OnEnable();
         m_level.EnableTrackAndBalls(true);
         // After a win the spawn container stays hidden so no further balls can be spawned.
-        m_level.EnableSpawnContainter(m_complete == false);
+        m_level.EnableSpawnContainer(m_complete == false);
     }
 
     /// <summary>
@@ -829,24 +829,24 @@ public class GameplayScreen : XPBarScreen
         if (IsNextLevelSpecial() && m_complete) //if next level is special return to level select
         {
             //when we beat a special level, we need to keup up on the level select screen as the returning screen
-            LevelSelectScreenLooper sselevel;
+            LevelSelectScreenLooper levelSelectScreen;
             // With more than one screen, level select is taken to be the one below; otherwise it
             // is created.
             if (MonoSingleton<ScreenManager>.Instance.GetScreenStackCount() > 1)
             {
                 LooperScreenManager.PopScreen();
-                UI.Screen currentscreen = MonoSingleton<ScreenManager>.Instance.GetCurrentScreen();
-                sselevel = currentscreen.GetComponent<LevelSelectScreenLooper>();
+                UI.Screen currentScreen = MonoSingleton<ScreenManager>.Instance.GetCurrentScreen();
+                levelSelectScreen = currentScreen.GetComponent<LevelSelectScreenLooper>();
             }
             else
             {
-                UI.Screen currentscreen = LooperScreenManager.ReplaceScreen(LooperScreenManager.Screen.LEVEL_SELECT_SCREEN);
-                sselevel = currentscreen.GetComponent<LevelSelectScreenLooper>();
+                UI.Screen currentScreen = LooperScreenManager.ReplaceScreen(LooperScreenManager.Screen.LEVEL_SELECT_SCREEN);
+                levelSelectScreen = currentScreen.GetComponent<LevelSelectScreenLooper>();
             }
 
-            if (sselevel != null)
+            if (levelSelectScreen != null)
             {
-                sselevel.SpecialLevelUnlock(m_levelNumber + 1);
+                levelSelectScreen.SpecialLevelUnlock(m_levelNumber + 1);
             }
         }
         else
@@ -955,14 +955,14 @@ public class GameplayScreen : XPBarScreen
         Dispatcher.SendEvent("cosmetics_pressed");
         MonoSingleton<AudioManager>.Instance.PlayOneShot(SFX_SELECT, 2);
         m_level.EnableTrackAndBalls(false);
-        m_level.EnableSpawnContainter(false);
+        m_level.EnableSpawnContainer(false);
         LooperScreenManager.PushScreen(LooperScreenManager.Screen.CUSTOMIZATION_SCREEN);
     }
 
     void OnCustomiseClose()
     {
         m_level.EnableTrackAndBalls(true);
-        m_level.EnableSpawnContainter(m_complete == false);
+        m_level.EnableSpawnContainer(m_complete == false);
     }
 
     public void OnContinuePressed()

@@ -67,7 +67,7 @@ public class Level : MonoBehaviour
 
 		GameEvents.LevelCompleted += HandleLevelCompleted;
 		GameEvents.BallsCollided += HandleBallsCollided;
-		GameEvents.SlowDownActivated += HandleSLowDownActivated;
+		GameEvents.SlowDownActivated += HandleSlowDownActivated;
 		GameEvents.SolutionActivated += HandleSolutionActivated;
 	}
 
@@ -75,7 +75,7 @@ public class Level : MonoBehaviour
 	{
 		GameEvents.LevelCompleted -= HandleLevelCompleted;
 		GameEvents.BallsCollided -= HandleBallsCollided;
-		GameEvents.SlowDownActivated -= HandleSLowDownActivated;
+		GameEvents.SlowDownActivated -= HandleSlowDownActivated;
 		GameEvents.SolutionActivated -= HandleSolutionActivated;
 	}
 
@@ -107,7 +107,7 @@ public class Level : MonoBehaviour
 		AnimateBalls();
 	}
 
-	private void HandleSLowDownActivated()
+	private void HandleSlowDownActivated()
 	{
 		// Activating slow down changes the speed of the balls 
 		CalculateTracksSpeed();
@@ -409,10 +409,10 @@ public class Level : MonoBehaviour
 		Vector3 topRight = Camera.main.ScreenToWorldPoint(new Vector3(marginX, marginY, borderZ));
 		Vector3 bottomLeft = Camera.main.ScreenToWorldPoint(new Vector3(Screen.width - marginX, Screen.height - marginY, borderZ));
 
-		Vector3 sceenSpaceSize = bottomLeft - topRight;
+		Vector3 screenSpaceSize = bottomLeft - topRight;
 
-		float xScale = sceenSpaceSize.x / (maxX - minX);
-		float yScale = sceenSpaceSize.y / (maxY - minY);
+		float xScale = screenSpaceSize.x / (maxX - minX);
+		float yScale = screenSpaceSize.y / (maxY - minY);
 
 		if(xScale < yScale)
 		{
@@ -702,7 +702,7 @@ public class Level : MonoBehaviour
 			Track track = m_tracks[spawnPoint.GetTrackIndex()];
 			float timeFactor = m_serverLevel.beats[i].ghostStartTimer;
 
-			Ball ball = track.CreateExmapleBall(spawnPoint, spawnPoint.transform.position, spawnPoint.GetStartsForward(), m_ballContainer, i, timeFactor);
+			Ball ball = track.CreateExampleBall(spawnPoint, spawnPoint.transform.position, spawnPoint.GetStartsForward(), m_ballContainer, i, timeFactor);
 
 			ScaleBallToPlayableArea(ball);
 		}
@@ -808,7 +808,7 @@ public class Level : MonoBehaviour
 		EnableAllRenderedTrackImages(enable);
 	}
 
-	public void EnableSpawnContainter(bool enable)
+	public void EnableSpawnContainer(bool enable)
 	{
 		m_spawnPointContainer.gameObject.SetActive(enable);
 	}

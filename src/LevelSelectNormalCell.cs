@@ -14,7 +14,7 @@ public class LevelSelectNormalCell : LevelSelectCellBase
     private const string ANIM_LOCKED = "Locked";
     private const string ANIM_UNLOCKED = "Unlocked";
     private const string ANIM_COMPLETE = "Complete";
-    int leveNumber;
+    int m_unlockLevelNumber;
 
     [SerializeField]
     private UnityEngine.UI.RawImage m_rawLevelImage;
@@ -39,7 +39,7 @@ public class LevelSelectNormalCell : LevelSelectCellBase
         base.Configure(worldIndex, levelNumber, hasUnlockedAllLevels);
         m_levelNumber.alignment = TextAnchor.MiddleLeft;
         //转换url为hashcode的字符串
-        leveNumber = levelNumber;
+        m_unlockLevelNumber = levelNumber;
         LooperServerObject.Level level = Core.Utils.MonoSingleton<LevelManager>.Instance.GetLevel(levelNumber);
         // With no level or no bezier info the previous thumbnail stays on the cell.
         if (level == null) return;
@@ -83,26 +83,27 @@ public class LevelSelectNormalCell : LevelSelectCellBase
     private void Scale()
     {
         // Fits the texture inside m_idealSize and keeps its aspect ratio. For a 200x100 texture in
-        // a 300x300 box, X is 2 and 300*2=600 is over 300, so the size becomes 300x150.
-        double texture_width = m_rawLevelImage.mainTexture.width;
-        float texture_height = m_rawLevelImage.mainTexture.height;
-        double X = texture_width / texture_height;
+        // a 300x300 box, the aspect ratio is 2 and 300*2=600 is over 300, so the size becomes
+        // 300x150.
+        double textureWidth = m_rawLevelImage.mainTexture.width;
+        float textureHeight = m_rawLevelImage.mainTexture.height;
+        double aspectRatio = textureWidth / textureHeight;
         float idealWidth = m_idealSize.rect.width;
         float idealHeight = m_idealSize.rect.height;
-        double idealTorage = idealHeight * X;
+        double widthAtIdealHeight = idealHeight * aspectRatio;
 
 
         // If the full height fits within the width, height is the limit. Otherwise width is the
         // limit.
-        if (idealTorage <= idealWidth)
+        if (widthAtIdealHeight <= idealWidth)
         {
-            ResizeRect((float)idealTorage, idealHeight);
+            ResizeRect((float)widthAtIdealHeight, idealHeight);
         }
         else
         {
             //按照size 大小等比缩放
-            double C = idealWidth / X;
-            ResizeRect(idealWidth, (float)C);
+            double heightAtIdealWidth = idealWidth / aspectRatio;
+            ResizeRect(idealWidth, (float)heightAtIdealWidth);
         }
     }
 
@@ -193,7 +194,7 @@ public class LevelSelectNormalCell : LevelSelectCellBase
                 m_levelState = BucketProgress.LevelState.UNLOCKED;
 
                 //保存完成状态
-                SaveDataManager.SetInt("level_state", leveNumber.ToString(), 1);
+                SaveDataManager.SetInt("level_state", m_unlockLevelNumber.ToString(), 1);
                 // The state is set and the unlock is stored under this level's number before the
                 // cell is redrawn, then the save data is written to disk.
                 SetUnlocked();

@@ -67,7 +67,7 @@ using UnityEngine.UI;
                 removeAd.gameObject.SetActive(false);
             }
             // Button visibility is recalculated whenever the Android helper reports a product.
-            CallAndroidHelper.GetProductEve += OnPurchess; 
+            CallAndroidHelper.GetProductEve += OnPurchase; 
         }
 
         protected override void Start()
@@ -293,7 +293,7 @@ using UnityEngine.UI;
         {
             base.OnDestroy();
             // Unsubscribes from the static events so a destroyed screen is not called back.
-            CallAndroidHelper.GetProductEve -= OnPurchess; 
+            CallAndroidHelper.GetProductEve -= OnPurchase; 
             Core.Events.GeneralEvents.SystemBackPressed -= OnBackPressed;
             GameEvents.SpecialLevelCellClosed -= HandleUserClosedVideoRewardPopUp;
         }
@@ -430,7 +430,7 @@ using UnityEngine.UI;
             }
             return cell;
         }
-        private void OnPurchess(string msg)
+        private void OnPurchase(string msg)
         {
             SetButtons();
         }

@@ -142,10 +142,10 @@ public class LooperBootstrap : Core.Bootstrap
                     
                     if (defaultBeat != null)
                     {
-                        InventoryItem item2 = MonoSingleton<Evrario.Market.InventoryItemManager>.Instance.GetInventoryItemWithClientID(defaultBeat.clientID);
-                        if (item2 != null)
+                        InventoryItem defaultItem = MonoSingleton<Evrario.Market.InventoryItemManager>.Instance.GetInventoryItemWithClientID(defaultBeat.clientID);
+                        if (defaultItem != null)
                         {
-                            MonoSingleton<InventoryItemThemeManager>.Instance.EquipItem(item2, BEAT_CATEGORY);
+                            MonoSingleton<InventoryItemThemeManager>.Instance.EquipItem(defaultItem, BEAT_CATEGORY);
                             UIEvents.SendItemEquipped(defaultBeat);
                         }
                     }
@@ -187,11 +187,11 @@ public class LooperBootstrap : Core.Bootstrap
                     
             if (defaultBeat != null)
             {
-                InventoryItem item2 = MonoSingleton<Evrario.Market.InventoryItemManager>.Instance.GetInventoryItemWithClientID(defaultBeat.clientID);
-                if (item2 != null)
+                InventoryItem defaultItem = MonoSingleton<Evrario.Market.InventoryItemManager>.Instance.GetInventoryItemWithClientID(defaultBeat.clientID);
+                if (defaultItem != null)
                 {
-                    MonoSingleton<InventoryItemThemeManager>.Instance.EquipItem(item2, BEAT_CATEGORY);
-                    MonoSingleton<MutationHistoryManager>.Instance.DoInventoryTransaction(item2.code, 1);
+                    MonoSingleton<InventoryItemThemeManager>.Instance.EquipItem(defaultItem, BEAT_CATEGORY);
+                    MonoSingleton<MutationHistoryManager>.Instance.DoInventoryTransaction(defaultItem.code, 1);
                     
                     UIEvents.SendItemEquipped(defaultBeat);
                 }

@@ -51,13 +51,13 @@ public class LooperPopUpSubscription : PopUpSubscription
         // it, so a missing store product hides the button instead of showing an empty price.
         if (subscriptionMonthlyProductID != null && subscriptionMonthlyProductID != "")
         {
-            var productMargic = ProductManager.Instance.GetProductWithClientID(LooperProducts.GetSubscriptionMonthlyProductID());
-            if (productMargic != null)
+            var monthlyProduct = ProductManager.Instance.GetProductWithClientID(subscriptionMonthlyProductID);
+            if (monthlyProduct != null)
             {
                 m_subMonthButtonTextSubsLength.text = string.Format(TextManager.Get("SubscriptionPopup.CostMonth"), settings.looperSubscriptionSettings.subscriptionLengthMonthly);
                 // Uses the store's localized price string as given, so currency formatting follows
                 // the store.
-                m_subMonthButtonTextSubsCost.text = productMargic.localizedPrice;
+                m_subMonthButtonTextSubsCost.text = monthlyProduct.localizedPrice;
                 m_subMonthButton.SetActive(true);
             }
             else

@@ -151,9 +151,9 @@ public class MonoCategoryCustomiseScreen : XPBarScreen, ITableViewDataSource
                 List<Product> vipProducts = ProductManager.Instance.GetAllShopProducts(CATEGORY_SUBSCRIPTIONS, false);
                 foreach (Product vipProduct in vipProducts)
                 {
-                    foreach (var productsInProduct in vipProduct.GetInventoryItemCodes())
+                    foreach (var inventoryItemCode in vipProduct.GetInventoryItemCodes())
                     {
-                        var beatInv = MonoSingleton<InventoryItemManager>.Instance.GetInventoryItem(productsInProduct);
+                        var beatInv = MonoSingleton<InventoryItemManager>.Instance.GetInventoryItem(inventoryItemCode);
                         if (beatInv != null)
                         {
                             InventoryItemAccessor item = MonoSingleton<InventoryItemThemeManager>.Instance.GetItemInformation(beatInv.clientID);
@@ -265,16 +265,15 @@ public class MonoCategoryCustomiseScreen : XPBarScreen, ITableViewDataSource
     #endregion TableView implementation
 
     /// <summary>
-    /// p1 and p2 are swapped twice, so this puts default items first. Items whose info is missing
-    /// count as equal.
+    /// Puts default items first. Items whose info is missing count as equal.
     /// </summary>
     private static int SortItems(InventoryItem p1, InventoryItem p2)
     {
-        string item1 = p2.clientID;
-        string item2 = p1.clientID;
+        string item1 = p1.clientID;
+        string item2 = p2.clientID;
 
-        InventoryItemAccessor info1 = MonoSingleton<InventoryItemThemeManager>.Instance.GetItemInformation(item2);
-        InventoryItemAccessor info2 = MonoSingleton<InventoryItemThemeManager>.Instance.GetItemInformation(item1);
+        InventoryItemAccessor info1 = MonoSingleton<InventoryItemThemeManager>.Instance.GetItemInformation(item1);
+        InventoryItemAccessor info2 = MonoSingleton<InventoryItemThemeManager>.Instance.GetItemInformation(item2);
 
         if (info1 != null && info2 != null)
         {

@@ -20,7 +20,7 @@ public class SpecialLevelCell : LevelSelectCellBase
     private const string ANIM_SPECIALUNLOCKING = "SpecialUnlocking";
     private const string ANIM_SPECIALLOCKEDAVAILABLE = "SpecialLockedAvailable";
     private const string ANIM_UNLOCKEDIMAGEPREVIEW = "UnlockedImagePreview";
-    private const string ANIM_SPECIALLEVLPREVIEWLOCKEDAVAILABLE = "SpecialLevlPreviewLockedAvailable";
+    private const string ANIM_SPECIALLEVELPREVIEWLOCKEDAVAILABLE = "SpecialLevlPreviewLockedAvailable";
 
 
 
@@ -42,25 +42,25 @@ public class SpecialLevelCell : LevelSelectCellBase
     private SpecialLevelPopUp m_specialLevelPopUp;
 
 
-    int leveNumber;
-    string leveUnmber;
+    int m_unlockLevelNumber;
+    string m_worldNumberText;
 
-    public override void Configure(int worldIndex, int levelNumber, bool hasUnlockedAllLevles)
+    public override void Configure(int worldIndex, int levelNumber, bool hasUnlockedAllLevels)
     {
 
         m_levelNumber.text = "<size=700>" + (worldIndex + 1) + "</size>" + "\n<color=yellow>看视频可提前解锁</color>";
 
         // The world index as a string is the label that SetUnlocked and SetComplete display; it
         // is set first because base Configure calls SetState.
-        leveUnmber = worldIndex.ToString();
+        m_worldNumberText = worldIndex.ToString();
         // Base Configure also writes m_levelNumber.text and then calls SetState, so the text seen
         // after this call is whatever base and the hooks last wrote.
-        base.Configure(worldIndex, levelNumber, hasUnlockedAllLevles);
+        base.Configure(worldIndex, levelNumber, hasUnlockedAllLevels);
         
         
         
 
-        leveNumber = levelNumber;
+        m_unlockLevelNumber = levelNumber;
         m_levelNumber.alignment = TextAnchor.MiddleCenter;
         m_levelNumber.lineSpacing = 0.5f;
 
@@ -112,25 +112,25 @@ public class SpecialLevelCell : LevelSelectCellBase
     /// </summary>
     private void Scale()
     {
-        // Same fit-to-box math as the normal cell. A 100x200 texture in a 300x300 box gives X 0.5
-        // and a size of 150x300.
-        double texture_width = m_rawLevelImage.mainTexture.width;
-        float texture_height = m_rawLevelImage.mainTexture.height;
-        double X = texture_width / texture_height;
+        // Same fit-to-box math as the normal cell. A 100x200 texture in a 300x300 box gives an
+        // aspect ratio of 0.5 and a size of 150x300.
+        double textureWidth = m_rawLevelImage.mainTexture.width;
+        float textureHeight = m_rawLevelImage.mainTexture.height;
+        double aspectRatio = textureWidth / textureHeight;
         float idealWidth = m_idealSize.rect.width;
         float idealHeight = m_idealSize.rect.height;
-        double idealTorage = idealHeight * X;
+        double widthAtIdealHeight = idealHeight * aspectRatio;
 
 
-        if (idealTorage <= idealWidth)
+        if (widthAtIdealHeight <= idealWidth)
         {
-            ResizeRect((float)idealTorage, idealHeight);
+            ResizeRect((float)widthAtIdealHeight, idealHeight);
         }
         else
         {
             //按照size 大小等比缩放
-            double C = idealWidth / X;
-            ResizeRect(idealWidth, (float)C);
+            double heightAtIdealWidth = idealWidth / aspectRatio;
+            ResizeRect(idealWidth, (float)heightAtIdealWidth);
         }
     }
 
@@ -246,7 +246,7 @@ public class SpecialLevelCell : LevelSelectCellBase
         {
             if (settings.showSpecialLevelPreviewImage)
             {
-                m_anim.PlayAnimation(ANIM_SPECIALLEVLPREVIEWLOCKEDAVAILABLE);
+                m_anim.PlayAnimation(ANIM_SPECIALLEVELPREVIEWLOCKEDAVAILABLE);
             }
             else
             {
@@ -267,7 +267,7 @@ public class SpecialLevelCell : LevelSelectCellBase
 
     protected override void SetUnlocked()
     {
-        m_levelNumber.text = leveUnmber;
+        m_levelNumber.text = m_worldNumberText;
         LooperGameSettings settings = LooperGameSettingsManager.Instance.GetGameSettings();
 
         if (m_anim != null && gameObject.activeInHierarchy)
@@ -292,7 +292,7 @@ public class SpecialLevelCell : LevelSelectCellBase
 
     protected override void SetComplete()
     {
-        m_levelNumber.text = leveUnmber;
+        m_levelNumber.text = m_worldNumberText;
 
         LooperGameSettings settings = LooperGameSettingsManager.Instance.GetGameSettings();
         if (m_anim != null && gameObject.activeInHierarchy)
@@ -337,7 +337,7 @@ public class SpecialLevelCell : LevelSelectCellBase
 
 
                 //保存完成状态
-                SaveDataManager.SetInt("level_state", leveNumber.ToString(), 1);
+                SaveDataManager.SetInt("level_state", m_unlockLevelNumber.ToString(), 1);
 
                 SetUnlocked();
 

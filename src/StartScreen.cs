@@ -59,15 +59,15 @@ public class StartScreen : UI.Screen
         Debug.Log("=====");
         Debug.unityLogger.logEnabled = false;
 
-		GameObject del = transform.Find ("ButtonGroup/ButtonVIP").gameObject;
-		if (del) {
-			Destroy (del);
+		GameObject vipButton = transform.Find ("ButtonGroup/ButtonVIP").gameObject;
+		if (vipButton) {
+			Destroy (vipButton);
 		}
 
 
-		GameObject del2 = transform.Find ("ButtonGroup/ButtonRemoveAds").gameObject;
-		if (del2) {
-			Destroy (del2);
+		GameObject removeAdsButton = transform.Find ("ButtonGroup/ButtonRemoveAds").gameObject;
+		if (removeAdsButton) {
+			Destroy (removeAdsButton);
 		}
 
 		if (!CallAndroidHelper.Instance._Canvans) {
@@ -85,7 +85,7 @@ public class StartScreen : UI.Screen
 
 		Destroy (transform.Find ("ButtonGroup/ButtonVIP").gameObject);
 
-		CallAndroidHelper.GetProductEve+= OnPurchess;
+		CallAndroidHelper.GetProductEve+= OnPurchase;
 		CallAndroidHelper.Instance.CallAndroid ("99");
 
 	}
@@ -93,7 +93,7 @@ public class StartScreen : UI.Screen
     protected override void OnDestroy()
     {
 		base.OnDestroy();
-		CallAndroidHelper.GetProductEve-= OnPurchess;
+		CallAndroidHelper.GetProductEve-= OnPurchase;
 		UIEvents.SubscriptionClosed -= HandleSubscriptionClosed;
     }
 
@@ -269,7 +269,7 @@ public class StartScreen : UI.Screen
     }
 
 
-	void OnPurchess(string msg)
+	void OnPurchase(string msg)
 	{
 		SetButtons ();
 	}

@@ -223,7 +223,7 @@ public class Track : MonoBehaviour
         return colourableData.beat;
     }
 
-    public Ball CreateExmapleBall(SpawnPoint spawnPoint, Vector3 position, bool forward, Transform parent, int ballIndex, float startTime)
+    public Ball CreateExampleBall(SpawnPoint spawnPoint, Vector3 position, bool forward, Transform parent, int ballIndex, float startTime)
     {
         Ball newBall = SpawnBallAndSetColour(parent, ballIndex);
 
