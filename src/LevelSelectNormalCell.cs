@@ -194,7 +194,7 @@ public class LevelSelectNormalCell : LevelSelectCellBase
                 m_levelState = BucketProgress.LevelState.UNLOCKED;
 
                 //保存完成状态
-                SaveDataManager.SetInt("level_state", m_unlockLevelNumber.ToString(), 1);
+                SaveDataManager.SetInt("level_state", m_unlockLevelNumber.ToString(), (int)BucketProgress.LevelState.UNLOCKED);
                 // The state is set and the unlock is stored under this level's number before the
                 // cell is redrawn, then the save data is written to disk.
                 SetUnlocked();

@@ -397,8 +397,7 @@ using UnityEngine.UI;
             {
                 cell = Instantiate(m_cellPrefab);
             }
-            // Hard-coded 5 matches ROWS_PER_WORLD; integer division already floors.
-            int worldNum = Mathf.FloorToInt(row / 5);
+            int worldNum = Mathf.FloorToInt(row / ROWS_PER_WORLD);
             int firstLevelNum = worldNum * Core.Utils.MonoSingleton<LevelManager>.Instance.GetLevelsPerWorld();
 
             if (row % ROWS_PER_WORLD == 0)

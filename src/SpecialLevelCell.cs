@@ -337,7 +337,7 @@ public class SpecialLevelCell : LevelSelectCellBase
 
 
                 //保存完成状态
-                SaveDataManager.SetInt("level_state", m_unlockLevelNumber.ToString(), 1);
+                SaveDataManager.SetInt("level_state", m_unlockLevelNumber.ToString(), (int)BucketProgress.LevelState.UNLOCKED);
 
                 SetUnlocked();
 
